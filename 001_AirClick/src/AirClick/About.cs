@@ -16,7 +16,7 @@ namespace AirClick
         private Label SWVer_lbl;
         private Label Title;
         private TextBox Credits_txtbox;
-        private Button AboutOK;
+        private System.Windows.Forms.Button AboutOK;
         private System.Windows.Forms.TableLayoutPanel tableLayoutPanel1;
 
         protected override void Dispose(bool disposing)

@@ -1,0 +1,105 @@
+using System;
+using System.Diagnostics;
+using System.IO;
+using System.Threading;
+
+[assembly: Xunit.CollectionBehavior(DisableTestParallelization = true)]
+
+namespace AirClick.Tests
+{
+    /// <summary>
+    /// AirClick.exe started the way the README starts it, with its own home folder
+    /// (Settings.xml lands in it) and, when asked, the stand-in remote on a FIFO.
+    /// </summary>
+    public sealed class AirClickRun : IDisposable
+    {
+        public static readonly string Root = FindRoot();
+        public readonly string Home;
+        public readonly string Fifo;
+        public readonly Process Process;
+
+        public AirClickRun(bool remote)
+        {
+            Home = Path.Combine(Path.GetTempPath(), "airclick-test-" + Guid.NewGuid().ToString("N"));
+            Directory.CreateDirectory(Home);
+            var start = new ProcessStartInfo("mono", "--debug \"" + Path.Combine(Root, "001_AirClick/bin/AirClick.exe") + "\"");
+            start.UseShellExecute = false;
+            start.RedirectStandardOutput = true;
+            start.RedirectStandardError = true;
+            start.EnvironmentVariables["HOME"] = Home;
+            start.EnvironmentVariables["XDG_CONFIG_HOME"] = Path.Combine(Home, ".config");
+            start.EnvironmentVariables["MONO_IOMAP"] = "all";
+            start.EnvironmentVariables["LD_LIBRARY_PATH"] = Path.Combine(Root, "stubs/win32/bin");
+            if (remote)
+            {
+                Fifo = Path.Combine(Home, "remote.fifo");
+                Run("mkfifo", Fifo);
+                start.EnvironmentVariables["AIRCLICK_REMOTE_FIFO"] = Fifo;
+                start.EnvironmentVariables["AIRCLICK_REMOTE_VID"] = "77d";
+                start.EnvironmentVariables["AIRCLICK_REMOTE_PID"] = "1016";
+                start.EnvironmentVariables["AIRCLICK_REMOTE_VERSION"] = "107";
+                start.EnvironmentVariables["AIRCLICK_REMOTE_REPORT_LENGTH"] = "9";
+            }
+            Process = Process.Start(start);
+            Process.OutputDataReceived += (s, e) => { if (e.Data != null) Console.WriteLine(e.Data); };
+            Process.ErrorDataReceived += (s, e) => { if (e.Data != null) Console.WriteLine(e.Data); };
+            Process.BeginOutputReadLine();
+            Process.BeginErrorReadLine();
+        }
+
+        public string SettingsFile
+        {
+            get { return Path.Combine(Home, ".config/SampleDevices/AirClick/Settings.xml"); }
+        }
+
+        /// <summary>The settings file's text once it holds the given text, else what it holds then.</summary>
+        public string SettingsWith(string text)
+        {
+            string found = "";
+            WaitFor(() => File.Exists(SettingsFile) && (found = File.ReadAllText(SettingsFile)).Contains(text), 20000);
+            return found;
+        }
+
+        /// <summary>Whether the program holds the file open.</summary>
+        public bool HoldsOpen(string path)
+        {
+            return !Process.HasExited && Run("ls", "-l /proc/" + Process.Id + "/fd").Contains(path);
+        }
+
+        public static bool WaitFor(Func<bool> condition, int milliseconds)
+        {
+            var watch = Stopwatch.StartNew();
+            while (!condition())
+            {
+                if (watch.ElapsedMilliseconds > milliseconds) return false;
+                Thread.Sleep(100);
+            }
+            return true;
+        }
+
+        public static string Run(string file, string arguments)
+        {
+            var start = new ProcessStartInfo(file, arguments) { UseShellExecute = false, RedirectStandardOutput = true };
+            using (var p = Process.Start(start))
+            {
+                string output = p.StandardOutput.ReadToEnd();
+                p.WaitForExit();
+                return output;
+            }
+        }
+
+        public void Dispose()
+        {
+            if (!Process.HasExited) Process.Kill();
+            Process.WaitForExit(10000);
+            try { Directory.Delete(Home, true); } catch (IOException) { }
+        }
+
+        private static string FindRoot()
+        {
+            string dir = AppDomain.CurrentDomain.BaseDirectory;
+            while (!File.Exists(Path.Combine(dir, "AirClick.sln"))) dir = Path.GetDirectoryName(dir);
+            return dir;
+        }
+    }
+}
