@@ -170,12 +170,12 @@ namespace IExplorerPlugin
 
         void ScrollDown()
         {
-            Browser.SendSCROLL(ScrollDirection.SB_PAGEDOWN, ScrollType.WM_VSCROLL);
+            Browser.SendSCROLL(ScrollDirection.Down, ScrollType.Page);
         }
 
         void ScrollUp()
         {
-            Browser.SendSCROLL(ScrollDirection.SB_PAGEUP, ScrollType.WM_VSCROLL);
+            Browser.SendSCROLL(ScrollDirection.Up, ScrollType.Page);
         }
 
         void ScrollUpCont()

@@ -40,17 +40,17 @@ namespace iTunesPlugin
 			// Button IDs here must match the cases in Notify's switch. Buttons 4 and 5 share their
 			// actions with 2 and 3, so Previous and Next use the Rewound and FastForwarded flags
 			// to tell a skip from the end of a seek.
-			this.AddButton(new Button(1,(byte)Button.BUTTONACTION.LEFTCLICK,0,0,true,"Play/Pause",true));
-			this.AddButton(new Button(2,(byte)Button.BUTTONACTION.REWIND,0,500,false,"Rewind",true));
-			this.AddButton(new Button(3,(byte)Button.BUTTONACTION.FF,0,500,false,"Fast Forward",true));
-			this.AddButton(new Button(4,(byte)Button.BUTTONACTION.REWIND,0,0,true,"Previous",true));
-			this.AddButton(new Button(5,(byte)Button.BUTTONACTION.FF,0,0,true,"Next",true));
-			this.AddButton(new Button(6,(byte)Button.BUTTONACTION.VOLUMEUP,0,0,false,"Volume Up",true));
-			this.AddButton(new Button(7,(byte)Button.BUTTONACTION.VOLUMEDOWN,0,0,false,"Volume Down",true));      
-			this.AddButton(new Button(8,(byte)Button.BUTTONACTION.VOLUMEUP,0,500,false,"Volume Up cont",false));      
-			this.AddButton(new Button(9,(byte)Button.BUTTONACTION.VOLUMEDOWN,0,500,false,"Volume Down cont",false));      
-			this.AddButton(new Button(10,(byte)Button.BUTTONACTION.VOLUMEUP,0,0,true,"Volume Up end",false));      
-			this.AddButton(new Button(11,(byte)Button.BUTTONACTION.VOLUMEDOWN,0,0,true,"Volume Down end",false));      
+			this.AddButton(new Button(1,(byte)play,0,0,true,"Play/Pause",true));
+			this.AddButton(new Button(2,(byte)back,0,500,false,"Rewind",true));
+			this.AddButton(new Button(3,(byte)forward,0,500,false,"Fast Forward",true));
+			this.AddButton(new Button(4,(byte)back,0,0,true,"Previous",true));
+			this.AddButton(new Button(5,(byte)forward,0,0,true,"Next",true));
+			this.AddButton(new Button(6,(byte)volup,0,0,false,"Volume Up",true));
+			this.AddButton(new Button(7,(byte)voldown,0,0,false,"Volume Down",true));      
+			this.AddButton(new Button(8,(byte)volup,0,500,false,"Volume Up cont",false));      
+			this.AddButton(new Button(9,(byte)voldown,0,500,false,"Volume Down cont",false));      
+			this.AddButton(new Button(10,(byte)volup,0,0,true,"Volume Up end",false));      
+			this.AddButton(new Button(11,(byte)voldown,0,0,true,"Volume Down end",false));      
 
 			// Each 100 ms tick changes the volume by 5, so holding a volume button moves it about
 			// 50 points per second.
@@ -167,8 +167,8 @@ namespace iTunesPlugin
 				// Only reached after a connection, so an ignored press never touches the window.
 				if(!windowOpen)
 				{
-					this.iTunesWindow.SendSYSCOMMAND(SYSCOMMAND.SC_MINIMIZE);
-					this.iTunesWindow.SendSYSCOMMAND(SYSCOMMAND.SC_CLOSE);
+					this.iTunesWindow.SendSYSCOMMAND(SYSCOMMAND.MINIMIZE);
+					this.iTunesWindow.SendSYSCOMMAND(SYSCOMMAND.CLOSE);
 				}
 			}
 		}
@@ -182,10 +182,10 @@ namespace iTunesPlugin
 			iTunes.PlayPause();
 			
 			if(iTunes.PlayerState == ITPlayerState.ITPlayerStatePlaying)
-				OSD.Display("iTunes\n Play",OSD.DisplayGraphic.Play);
+				OSD.Display("iTunes\n Play",OSD.DisplayGraphic.play);
 			
 			if(iTunes.PlayerState == ITPlayerState.ITPlayerStateStopped)
-				OSD.Display("iTunes\nPaused",OSD.DisplayGraphic.Pause);
+				OSD.Display("iTunes\nPaused",OSD.DisplayGraphic.pause);
 			
 			iTunesDisconnect();
 		}
@@ -197,7 +197,7 @@ namespace iTunesPlugin
 			iTunes.Rewind();
 			// Makes the next Previous resume normal playback instead of skipping a track.
 			Rewound = true;
-			OSD.Display("iTunes\nRewind",OSD.DisplayGraphic.FastForward);
+			OSD.Display("iTunes\nRewind",OSD.DisplayGraphic.rewind);
 			iTunesDisconnect();
 		}
 		/// <summary>
@@ -208,7 +208,7 @@ namespace iTunesPlugin
 			iTunes.FastForward();
 			// Makes the next Next resume normal playback instead of skipping a track.
 			FastForwarded = true;
-			OSD.Display("iTunes\nFast Forward",OSD.DisplayGraphic.Rewind);
+			OSD.Display("iTunes\nFast Forward",OSD.DisplayGraphic.ff);
 			iTunesDisconnect();
 		}
 		/// <summary>
@@ -221,7 +221,7 @@ namespace iTunesPlugin
 			if(!Rewound)
 			{
 				iTunes.PreviousTrack();
-				OSD.Display("iTunes\nPrevious Track",OSD.DisplayGraphic.Previous);
+				OSD.Display("iTunes\nPrevious Track",OSD.DisplayGraphic.prev);
 			}
 			else
 			{
@@ -239,7 +239,7 @@ namespace iTunesPlugin
 			if(!FastForwarded)
 			{
 				iTunes.NextTrack();
-				OSD.Display("iTunes\nNext Track",OSD.DisplayGraphic.Next);
+				OSD.Display("iTunes\nNext Track",OSD.DisplayGraphic.next);
 			}
 			else
 			{
@@ -257,7 +257,7 @@ namespace iTunesPlugin
 			// Single steps keep the connection open so timer ticks can reuse it. The OSD gets the
 			// volume as a fraction, e.g. 45 becomes 0.45f.
 			iTunes.SoundVolume += 5;
-			OSD.Display("iTunes\nVolume Up",OSD.DisplayGraphic.VolUp,((float)iTunes.SoundVolume/100f));
+			OSD.Display("iTunes\nVolume Up",OSD.DisplayGraphic.volup,((float)iTunes.SoundVolume/100f));
 			
 		}
 		/// <summary>
@@ -267,7 +267,7 @@ namespace iTunesPlugin
 		{
 			
 			iTunes.SoundVolume -= 5;
-			OSD.Display("iTunes\nVolume Down",OSD.DisplayGraphic.VolDown,((float)iTunes.SoundVolume/100f));
+			OSD.Display("iTunes\nVolume Down",OSD.DisplayGraphic.voldown,((float)iTunes.SoundVolume/100f));
 			
 		}
 		/// <summary>

@@ -200,18 +200,18 @@ namespace PowerPointPlugin
 
         private void VolumeUp()
         {
-            PPointMes.SendAPPCOMMAND(APPCOMMAND.APPCOMMAND_VOLUME_UP);
+            PPointMes.SendAPPCOMMAND(APPCOMMAND.VOLUME_UP);
 
             OSD.Display("Volume Up", 
-                OSD.DisplayGraphic.SmallSpeaker, Volume.Master);
+                OSD.DisplayGraphic.volup, Volume.Master);
         }
 
         private void VolumeDown()
         {
-            PPointMes.SendAPPCOMMAND(APPCOMMAND.APPCOMMAND_VOLUME_DOWN);
+            PPointMes.SendAPPCOMMAND(APPCOMMAND.VOLUME_DOWN);
 
             OSD.Display("Volume Down",
-                OSD.DisplayGraphic.SmallMute, Volume.Master);
+                OSD.DisplayGraphic.mute, Volume.Master);
         }
 
         private void VolumeUpCont()

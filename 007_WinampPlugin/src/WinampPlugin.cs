@@ -189,12 +189,12 @@ namespace WinampPlugin
             if (Winamp.SendUSER(0, ISPLAYING) != 1)
             {
                 Winamp.SendCOMMAND(PLAYBUTTON);
-                OSD.Display("Winamp\nPlay", OSD.DisplayGraphic.PLAY);
+                OSD.Display("Winamp\nPlay", OSD.DisplayGraphic.play);
             }
             else
             {
                 Winamp.SendCOMMAND(PAUSEBUTTON);
-                OSD.Display("Winamp\nPause", OSD.DisplayGraphic.PAUSE);
+                OSD.Display("Winamp\nPause", OSD.DisplayGraphic.pause);
             }
 
         }
@@ -212,7 +212,7 @@ namespace WinampPlugin
         private void Rewind(object sender, ElapsedEventArgs e)
         {
             Winamp.SendCOMMAND(REW5S);
-            OSD.Display("Winamp\nRewind", OSD.DisplayGraphic.REWIND);
+            OSD.Display("Winamp\nRewind", OSD.DisplayGraphic.rewind);
         }
 
         /// <summary>
@@ -228,7 +228,7 @@ namespace WinampPlugin
         private void FastForward(object sender, ElapsedEventArgs e)
         {
             Winamp.SendCOMMAND(FFWD5S);
-            OSD.Display("Winamp\nFast Forward", OSD.DisplayGraphic.FORWARD);
+            OSD.Display("Winamp\nFast Forward", OSD.DisplayGraphic.ff);
         }
 
         private void Previous()
@@ -239,7 +239,7 @@ namespace WinampPlugin
             if (!rewound)
             {
                 Winamp.SendCOMMAND(PREVBUTTON);
-                OSD.Display("Winamp\nPrevious Track", OSD.DisplayGraphic.PREVIOUS);
+                OSD.Display("Winamp\nPrevious Track", OSD.DisplayGraphic.prev);
             }
             else
             {
@@ -256,7 +256,7 @@ namespace WinampPlugin
             if (!fforwarded)
             {
                 Winamp.SendCOMMAND(NEXTBUTTON);
-                OSD.Display("Winamp\nNext Track", OSD.DisplayGraphic.NEXT);
+                OSD.Display("Winamp\nNext Track", OSD.DisplayGraphic.next);
             }
             else
             {
@@ -268,13 +268,13 @@ namespace WinampPlugin
         private void VolumeUp()
         {
              Winamp.SendCOMMAND(VOLUMEUP);
-             OSD.Display("Winamp\nVolume Up", OSD.DisplayGraphic.VOLUMEUP);
+             OSD.Display("Winamp\nVolume Up", OSD.DisplayGraphic.volup);
         }
 
         private void VolumeDown()
         {
             Winamp.SendCOMMAND(VOLUMEDOWN);
-            OSD.Display("Winamp\nVolume Down", OSD.DisplayGraphic.VOLUMEDOWN);
+            OSD.Display("Winamp\nVolume Down", OSD.DisplayGraphic.voldown);
         }
 
         /// <summary>

@@ -136,13 +136,13 @@ namespace WinDVDPlugin
         //
         private void PlayPause()
         {
-            WinDVD.SendAPPCOMMAND(AirClick.APPCOMMAND.CD_PLAY);
+            WinDVD.SendAPPCOMMAND(AirClick.APPCOMMAND.MEDIA_PLAY_PAUSE);
         }
         
         private void Rewind()
         {
-            WinDVD.SendAPPCOMMAND(AirClick.APPCOMMAND.CD_REWIND);
-            WinDVD.SendAPPCOMMAND(AirClick.APPCOMMAND.CD_REWIND);
+            WinDVD.SendAPPCOMMAND(AirClick.APPCOMMAND.MEDIA_REWIND);
+            WinDVD.SendAPPCOMMAND(AirClick.APPCOMMAND.MEDIA_REWIND);
             // Marks that a seek is in progress so the next Previous press resumes normal play
             // instead of skipping back a track.
             rewound = true;
@@ -150,8 +150,8 @@ namespace WinDVDPlugin
         
         private void FastForward()
         {
-            WinDVD.SendAPPCOMMAND(AirClick.APPCOMMAND.CD_FASTFORWARD);
-            WinDVD.SendAPPCOMMAND(AirClick.APPCOMMAND.CD_FASTFORWARD);
+            WinDVD.SendAPPCOMMAND(AirClick.APPCOMMAND.MEDIA_FAST_FORWARD);
+            WinDVD.SendAPPCOMMAND(AirClick.APPCOMMAND.MEDIA_FAST_FORWARD);
             fforwarded = true;
         }
         
@@ -160,10 +160,10 @@ namespace WinDVDPlugin
             // The first Previous after Rewind sends play to leave rewind mode and clears the flag;
             // only a later press skips to the previous track.
             if (!rewound)
-                WinDVD.SendAPPCOMMAND(AirClick.APPCOMMAND.CD_PREV);
+                WinDVD.SendAPPCOMMAND(AirClick.APPCOMMAND.MEDIA_PREVIOUSTRACK);
             else
             {
-                WinDVD.SendAPPCOMMAND(AirClick.APPCOMMAND.CD_PLAY);
+                WinDVD.SendAPPCOMMAND(AirClick.APPCOMMAND.MEDIA_PLAY_PAUSE);
                 rewound = false;
             }
         }
@@ -173,22 +173,22 @@ namespace WinDVDPlugin
             // The first Next after Fast Forward sends play to leave fast-forward mode and clears
             // the flag; only a later press skips to the next track.
             if (!fforwarded)
-                WinDVD.SendAPPCOMMAND(AirClick.APPCOMMAND.CD_NEXT);
+                WinDVD.SendAPPCOMMAND(AirClick.APPCOMMAND.MEDIA_NEXTTRACK);
             else
             {
-                WinDVD.SendAPPCOMMAND(AirClick.APPCOMMAND.CD_PLAY);
+                WinDVD.SendAPPCOMMAND(AirClick.APPCOMMAND.MEDIA_PLAY_PAUSE);
                 fforwarded = false;
             }
         }
         
         private void VolumeUp()
         {
-            WinDVD.SendAPPCOMMAND(AirClick.APPCOMMAND.CD_VOLUP);
+            WinDVD.SendAPPCOMMAND(AirClick.APPCOMMAND.VOLUME_UP);
         }
         
         private void VolumeDown()
         {
-            WinDVD.SendAPPCOMMAND(AirClick.APPCOMMAND.CD_VOLDOWN);
+            WinDVD.SendAPPCOMMAND(AirClick.APPCOMMAND.VOLUME_DOWN);
         }
         
         private void VolumeUpCont()

@@ -174,23 +174,23 @@ namespace WMPPlugin
 
         private void PlayPause()
         {
-            WMP.SendAPPCOMMAND(APPCOMMAND.APPCOMMAND_MEDIA_PLAY_PAUSE);
+            WMP.SendAPPCOMMAND(APPCOMMAND.MEDIA_PLAY_PAUSE);
             OSD.Display("Windows Media Player\nPlay/Pause", OSD.DisplayGraphic.play);
         }
 
         private void Rewind()
         {
-            WMP.SendAPPCOMMAND(APPCOMMAND.APPCOMMAND_MEDIA_REWIND);
+            WMP.SendAPPCOMMAND(APPCOMMAND.MEDIA_REWIND);
             rewound = true;
-            OSD.Display("Windows Media Plyer\nRewind", OSD.DisplayGraphic.rewind);
+            OSD.Display("Windows Media Player\nRewind", OSD.DisplayGraphic.rewind);
             
         }
 
         private void FastForward()
         {
-            WMP.SendAPPCOMMAND(APPCOMMAND.APPCOMMAND_MEDIA_FAST_FORWARD);
+            WMP.SendAPPCOMMAND(APPCOMMAND.MEDIA_FAST_FORWARD);
             fforwarded = true;
-            OSD.Display("Windows Media Player\nFast Forward", OSD.DisplayGraphic.fastforward);
+            OSD.Display("Windows Media Player\nFast Forward", OSD.DisplayGraphic.ff);
             
         }
 
@@ -200,12 +200,12 @@ namespace WMPPlugin
             // track and clears the flag, so one press of each pair skips no track.
             if (!rewound)
             {
-                WMP.SendAPPCOMMAND(APPCOMMAND.APPCOMMAND_MEDIA_PREVIOUSTRACK);
+                WMP.SendAPPCOMMAND(APPCOMMAND.MEDIA_PREVIOUSTRACK);
                 OSD.Display("Windows Media Player\nPrevious Track", OSD.DisplayGraphic.prev);
             }
             else
             {
-                WMP.SendAPPCOMMAND(APPCOMMAND.APPCOMMAND_MEDIA_REWIND);
+                WMP.SendAPPCOMMAND(APPCOMMAND.MEDIA_REWIND);
                 rewound = false;
             }
 
@@ -217,12 +217,12 @@ namespace WMPPlugin
             // changing track and clears the flag.
             if (!fforwarded)
             {
-                WMP.SendAPPCOMMAND(APPCOMMAND.APPCOMMAND_MEDIA_NEXTTRACK);
+                WMP.SendAPPCOMMAND(APPCOMMAND.MEDIA_NEXTTRACK);
                 OSD.Display("Windows Media Player\nNext Track", OSD.DisplayGraphic.next);
             }
             else
             {
-                WMP.SendAPPCOMMAND(APPCOMMAND.APPCOMMAND_MEDIA_FAST_FORWARD);    
+                WMP.SendAPPCOMMAND(APPCOMMAND.MEDIA_FAST_FORWARD);    
                 fforwarded = false;
             }
         }
@@ -233,13 +233,13 @@ namespace WMPPlugin
         private void VolumeUp()
         {
             WMP.SendCOMMAND(VOLUP);
-            OSD.Display("Windows Media Player\nVolume Up", OSD.DisplayGraphic.up);
+            OSD.Display("Windows Media Player\nVolume Up", OSD.DisplayGraphic.volup);
         }
 
         private void VolumeDown()
         {
             WMP.SendCOMMAND(VOLDOWN);
-            OSD.Display("Windows Media Player\nVolume Down", OSD.DisplayGraphic.down);
+            OSD.Display("Windows Media Player\nVolume Down", OSD.DisplayGraphic.voldown);
         }
 
         /// <summary>

@@ -1,6 +1,7 @@
 using System;
 using System.Diagnostics;
 using System.IO;
+using System.Reflection;
 using System.Threading;
 
 [assembly: Xunit.CollectionBehavior(DisableTestParallelization = true)]
@@ -22,7 +23,7 @@ namespace AirClick.Tests
         {
             Home = Path.Combine(Path.GetTempPath(), "airclick-test-" + Guid.NewGuid().ToString("N"));
             Directory.CreateDirectory(Home);
-            var start = new ProcessStartInfo("mono", "--debug \"" + Path.Combine(Root, "001_AirClick/bin/AirClick.exe") + "\"");
+            var start = new ProcessStartInfo("mono", "--debug \"" + Path.Combine(ProgramDir, "AirClick.exe") + "\"");
             start.UseShellExecute = false;
             start.RedirectStandardOutput = true;
             start.RedirectStandardError = true;
@@ -64,6 +65,25 @@ namespace AirClick.Tests
         public bool HoldsOpen(string path)
         {
             return !Process.HasExited && Run("ls", "-l /proc/" + Process.Id + "/fd").Contains(path);
+        }
+
+        /// <summary>
+        /// Lets this process load AirClick.exe and what it references from the program's folder,
+        /// as the program does. Call it before code that uses the program's types is compiled.
+        /// </summary>
+        public static void UseProgramAssemblies()
+        {
+            AppDomain.CurrentDomain.AssemblyResolve += (sender, e) =>
+            {
+                string name = Path.Combine(ProgramDir, new AssemblyName(e.Name).Name);
+                if (File.Exists(name + ".exe")) return Assembly.LoadFrom(name + ".exe");
+                return File.Exists(name + ".dll") ? Assembly.LoadFrom(name + ".dll") : null;
+            };
+        }
+
+        public static string ProgramDir
+        {
+            get { return Path.Combine(Root, "001_AirClick/bin"); }
         }
 
         public static bool WaitFor(Func<bool> condition, int milliseconds)

@@ -8,6 +8,26 @@ namespace AirClick
 	    MINIMIZE					= 0xF020, // minimize window
 	    MAXIMIZE					= 0xF030, // maximize window
 	    RESTORE						= 0xF120, // restore window
+	    CLOSE						= 0xF060, // close window
+    }
+
+    /// <summary>
+    /// Application command codes that are sent with a WM_APPCOMMAND window message.
+    /// </summary>
+    public enum APPCOMMAND : int
+    {
+        BROWSER_BACKWARD = 1,
+        BROWSER_FORWARD = 2,
+        BROWSER_HOME = 7,
+        VOLUME_DOWN = 9,
+        VOLUME_UP = 10,
+        MEDIA_NEXTTRACK = 11,
+        MEDIA_PREVIOUSTRACK = 12,
+        MEDIA_PLAY_PAUSE = 14,
+        MEDIA_PLAY = 46,
+        MEDIA_PAUSE = 47,
+        MEDIA_FAST_FORWARD = 49,
+        MEDIA_REWIND = 50,
     }
     public enum ScrollDirection
     {
