@@ -1,8 +1,13 @@
 /*
- * Stand-in for the Windows DLLs that AirClick calls (user32, setupapi, hid, kernel32),
- * so that the program runs under Mono on Linux. Mono finds it as libuser32.so,
- * libsetupapi.so and libhid.so on LD_LIBRARY_PATH, and as libwin32.so for kernel32.dll
- * through the dllmap in AirClick.exe.config.
+ * Stand-in for the Windows DLLs that AirClick calls (user32, gdi32, winmm, setupapi, hid,
+ * kernel32), so that the program runs under Mono on Linux. Mono finds it as libuser32.so,
+ * libwinmm.so, libsetupapi.so and libhid.so on LD_LIBRARY_PATH, and as libwin32.so for
+ * kernel32.dll and gdi32.dll through the dllmap in AirClick.exe.config.
+ *
+ * Windows are X11 windows on the display: FindWindowA looks them up by WM_CLASS class and
+ * name, SendMessageA hands a message to the stand-in program serving the window (see
+ * standin_protocol.h), UpdateLayeredWindow draws a bitmap into one. The mixer holds one
+ * volume control, 0-65535, starting at AIRCLICK_MIXER_VOLUME (default 32767).
  *
  * The stand-in remote: one HID device, present only when these are all set:
  *   AIRCLICK_REMOTE_FIFO           a FIFO whose bytes are the remote's input reports
@@ -17,12 +22,19 @@
 #include <string.h>
 #include <strings.h>
 #include <stdint.h>
+#include <dlfcn.h>
+#include <unistd.h>
+#include <sys/socket.h>
+#include <sys/un.h>
 #include <X11/Xlib.h>
+#include <X11/Xatom.h>
+#include <X11/Xutil.h>
 #include <X11/extensions/XTest.h>
 #include <mono/metadata/appdomain.h>
 #include <mono/metadata/assembly.h>
 #include <mono/metadata/class.h>
 #include <mono/metadata/object.h>
+#include "standin_protocol.h"
 
 typedef int BOOL;
 typedef struct { uint32_t d1; uint16_t d2, d3; uint8_t d4[8]; } GUID;
@@ -193,8 +205,117 @@ BOOL CloseHandle(intptr_t h)
 static Display *display(void)
 {
     static Display *d;
-    if (!d) d = XOpenDisplay(NULL);
+    if (!d) {
+        XInitThreads();
+        d = XOpenDisplay(NULL);
+    }
     return d;
+}
+
+static int window_matches(Display *d, Window w, const char *klass, const char *title)
+{
+    if (klass) {
+        XClassHint hint;
+        if (!XGetClassHint(d, w, &hint)) return 0;
+        int same = hint.res_class && strcmp(hint.res_class, klass) == 0;
+        XFree(hint.res_name);
+        XFree(hint.res_class);
+        if (!same) return 0;
+    }
+    if (title) {
+        char *name = NULL;
+        int same = XFetchName(d, w, &name) && name && strcmp(name, title) == 0;
+        if (name) XFree(name);
+        if (!same) return 0;
+    }
+    return 1;
+}
+
+/* The child of parent (the root window when 0) after `after` whose class and name match. */
+intptr_t FindWindowExA(intptr_t parent, intptr_t after, const char *klass, const char *title)
+{
+    Display *d = display();
+    Window root, up, *children = NULL;
+    unsigned int count = 0;
+    intptr_t found = 0;
+    if (!d) return 0;
+    if (!XQueryTree(d, parent ? (Window)parent : DefaultRootWindow(d), &root, &up, &children, &count)) return 0;
+    unsigned int i = 0;
+    if (after)
+        while (i < count && children[i++] != (Window)after) ;
+    for (; i < count && !found; i++)
+        if (window_matches(d, children[i], klass, title)) found = (intptr_t)children[i];
+    if (children) XFree(children);
+    return found;
+}
+
+intptr_t FindWindowA(const char *klass, const char *title)
+{
+    return FindWindowExA(0, 0, klass, title);
+}
+
+/* ---- winmm.dll: one mixer device, one speakers line, one volume control ---- */
+
+#define MIXER_MAX 65535
+static int mixer_volume = -1;
+
+static int *volume_level(void)
+{
+    if (mixer_volume < 0) {
+        int start = remote_number("AIRCLICK_MIXER_VOLUME", 10);
+        mixer_volume = start < 0 ? MIXER_MAX / 2 : start > MIXER_MAX ? MIXER_MAX : start;
+    }
+    return &mixer_volume;
+}
+
+#define WM_APPCOMMAND 0x0319
+#define APPCOMMAND_VOLUME_DOWN 9
+#define APPCOMMAND_VOLUME_UP 10
+
+/* Hands the message to the stand-in program whose top-level window holds hwnd. */
+intptr_t SendMessageA(intptr_t hwnd, unsigned msg, intptr_t wparam, intptr_t lparam)
+{
+    Display *d = display();
+    if (!hwnd || !d) return 0;
+    if (msg == WM_APPCOMMAND) {
+        int command = (int)((lparam >> 16) & 0x0FFF), step = (MIXER_MAX + 1) / 50;
+        int *level = volume_level();
+        if (command == APPCOMMAND_VOLUME_UP) *level = *level + step > MIXER_MAX ? MIXER_MAX : *level + step;
+        if (command == APPCOMMAND_VOLUME_DOWN) *level = *level - step < 0 ? 0 : *level - step;
+    }
+
+    Window w = (Window)hwnd, root, up, *children;
+    unsigned int count;
+    Atom property = XInternAtom(d, STANDIN_SOCKET_PROPERTY, False);
+    char path[sizeof(((struct sockaddr_un *)0)->sun_path)] = "";
+    while (w && !path[0]) {
+        Atom type;
+        int format;
+        unsigned long items, rest;
+        unsigned char *value = NULL;
+        if (XGetWindowProperty(d, w, property, 0, sizeof path, False, XA_STRING, &type, &format,
+                               &items, &rest, &value) == Success && value) {
+            snprintf(path, sizeof path, "%s", (char *)value);
+        }
+        if (value) XFree(value);
+        if (!XQueryTree(d, w, &root, &up, &children, &count)) break;
+        if (children) XFree(children);
+        w = up == root ? 0 : up;
+    }
+    if (!path[0]) return 0;
+
+    struct sockaddr_un address = { .sun_family = AF_UNIX };
+    struct standin_message message = { hwnd, msg, wparam, lparam };
+    int64_t result = 0;
+    strcpy(address.sun_path, path);
+    int s = socket(AF_UNIX, SOCK_STREAM, 0);
+    if (s < 0) return 0;
+    if (connect(s, (struct sockaddr *)&address, sizeof address) == 0
+        && write(s, &message, sizeof message) == sizeof message
+        && read(s, &result, sizeof result) != sizeof result)
+        result = 0;
+    close(s);
+    return (intptr_t)result;
 }
 
 #define MOUSEEVENTF_LEFTDOWN 0x02
@@ -212,4 +333,165 @@ void mouse_event(int flags, int dx, int dy, int data, void *extra)
     if (flags & MOUSEEVENTF_RIGHTDOWN) XTestFakeButtonEvent(d, 3, True, CurrentTime);
     if (flags & MOUSEEVENTF_RIGHTUP) XTestFakeButtonEvent(d, 3, False, CurrentTime);
     XFlush(d);
+}
+
+/* ---- user32 and gdi32: device contexts and the layered window ---- */
+
+/* A memory DC holds the bitmap selected into it: under Mono a libgdiplus image. */
+typedef struct { void *bitmap; } DC;
+static DC screen_dc;
+
+intptr_t GetDC(intptr_t hwnd) { return (intptr_t)&screen_dc; }
+int ReleaseDC(intptr_t hwnd, intptr_t hdc) { return 1; }
+intptr_t CreateCompatibleDC(intptr_t hdc) { return (intptr_t)calloc(1, sizeof(DC)); }
+BOOL DeleteDC(intptr_t hdc) { if (hdc && hdc != (intptr_t)&screen_dc) free((DC *)hdc); return 1; }
+
+intptr_t SelectObject(intptr_t hdc, intptr_t object)
+{
+    DC *dc = (DC *)hdc;
+    void *old = dc->bitmap;
+    dc->bitmap = (void *)object;
+    return (intptr_t)old;
+}
+
+typedef struct { unsigned width, height; int stride, format; void *scan0; uintptr_t reserved; } BitmapData;
+static void *gdiplus(const char *name)
+{
+    static void *library;
+    if (!library) library = dlopen("libgdiplus.so.0", RTLD_NOW);
+    return library ? dlsym(library, name) : NULL;
+}
+
+BOOL DeleteObject(intptr_t object)
+{
+    int (*dispose)(void *) = gdiplus("GdipDisposeImage");
+    return object && dispose && dispose((void *)object) == 0;
+}
+
+typedef struct { int x, y; } POINT;
+typedef struct { int cx, cy; } SIZE;
+typedef struct { uint8_t BlendOp, BlendFlags, SourceConstantAlpha, AlphaFormat; } BLENDFUNCTION;
+#define PixelFormat32bppARGB 0x26200A
+
+/*
+ * Moves the window hwnd (its top-level window) to pptDst with psize and draws the source DC's
+ * bitmap into it, each pixel blended by its alpha and SourceConstantAlpha over black.
+ */
+BOOL UpdateLayeredWindow(intptr_t hwnd, intptr_t hdcDst, POINT *pptDst, SIZE *psize, intptr_t hdcSrc,
+                         POINT *pptSrc, int crKey, BLENDFUNCTION *blend, int flags)
+{
+    Display *d = display();
+    DC *src = (DC *)hdcSrc;
+    int (*lock)(void *, const int *, unsigned, int, BitmapData *) = gdiplus("GdipBitmapLockBits");
+    int (*unlock)(void *, BitmapData *) = gdiplus("GdipBitmapUnlockBits");
+    if (!d || !src || !src->bitmap || !lock || !unlock || !psize || psize->cx <= 0 || psize->cy <= 0) return 0;
+
+    int rect[4] = { pptSrc ? pptSrc->x : 0, pptSrc ? pptSrc->y : 0, psize->cx, psize->cy };
+    BitmapData data;
+    if (lock(src->bitmap, rect, 1 /* ImageLockModeRead */, PixelFormat32bppARGB, &data) != 0) return 0;
+    uint32_t *pixels = malloc((size_t)psize->cx * psize->cy * 4);
+    unsigned constant = blend ? blend->SourceConstantAlpha : 255;
+    for (int y = 0; y < psize->cy; y++)
+        for (int x = 0; x < psize->cx; x++) {
+            uint32_t p = ((uint32_t *)((char *)data.scan0 + (size_t)y * data.stride))[x];
+            unsigned a = (p >> 24) * constant;
+            unsigned r = ((p >> 16) & 0xFF) * a / 65025, g = ((p >> 8) & 0xFF) * a / 65025, b = (p & 0xFF) * a / 65025;
+            pixels[y * psize->cx + x] = (r << 16) | (g << 8) | b;
+        }
+    unlock(src->bitmap, &data);
+
+    Window w = (Window)hwnd, top = w, root, up, *children;
+    unsigned int count;
+    while (XQueryTree(d, top, &root, &up, &children, &count) && up != root) {
+        if (children) XFree(children);
+        top = up;
+    }
+    if (pptDst) XMoveResizeWindow(d, top, pptDst->x, pptDst->y, psize->cx, psize->cy);
+    else XResizeWindow(d, top, psize->cx, psize->cy);
+    if (top != w) XMoveResizeWindow(d, w, 0, 0, psize->cx, psize->cy);
+
+    int screen = DefaultScreen(d);
+    XImage *image = XCreateImage(d, DefaultVisual(d, screen), DefaultDepth(d, screen), ZPixmap, 0,
+                                 (char *)pixels, psize->cx, psize->cy, 32, 0);
+    GC gc = XCreateGC(d, w, 0, NULL);
+    XPutImage(d, w, gc, image, 0, 0, 0, 0, psize->cx, psize->cy);
+    XFreeGC(d, gc);
+    XDestroyImage(image);   /* frees pixels */
+    XFlush(d);
+    return 1;
+}
+
+/* ---- winmm.dll ---- */
+
+#define MMSYSERR_NOERROR 0
+#define MIXERR_INVALLINE 1024
+#define MIXERR_INVALCONTROL 1025
+#define MIXERLINE_COMPONENTTYPE_DST_SPEAKERS 4
+#define MIXERCONTROL_CONTROLTYPE_VOLUME 0x50030001
+#define SPEAKERS_LINE 0xFFFF0000
+#define VOLUME_CONTROL 1
+
+typedef struct {
+    int cbStruct, dwDestination, dwSource, dwLineID, fdwLine, dwUser, dwComponentType, cChannels, cConnections, cControls;
+    char szShortName[16], szName[64];
+    int dwType, dwDeviceID, wMid, wPid, vDriverVersion;
+    char szPname[32];
+} MIXERLINE;
+typedef struct { int cbStruct, dwLineID, dwControl, cControls, cbmxctrl; void *pamxctrl; } MIXERLINECONTROLS;
+typedef struct {
+    int cbStruct, dwControlID, dwControlType, fdwControl, cMultipleItems;
+    char szShortName[16], szName[64];
+    int lMinimum, lMaximum, reserved[10];
+} MIXERCONTROL;
+typedef struct { int cbStruct, dwControlID, cChannels, item, cbDetails; int *paDetails; } MIXERCONTROLDETAILS;
+
+int mixerOpen(int *mixer, int id, int callback, int instance, int flags)
+{
+    *mixer = 1;
+    return id == 0 ? MMSYSERR_NOERROR : 2 /* MMSYSERR_BADDEVICEID */;
+}
+
+int mixerClose(int mixer) { return MMSYSERR_NOERROR; }
+
+int mixerGetLineInfoA(int mixer, MIXERLINE *line, int flags)
+{
+    if (line->dwComponentType != MIXERLINE_COMPONENTTYPE_DST_SPEAKERS) return MIXERR_INVALLINE;
+    line->dwLineID = (int)SPEAKERS_LINE;
+    line->cChannels = 1;
+    line->cControls = 1;
+    strcpy(line->szShortName, "Speakers");
+    strcpy(line->szName, "Speakers");
+    strcpy(line->szPname, "Stand-in Mixer");
+    return MMSYSERR_NOERROR;
+}
+
+int mixerGetLineControlsA(int mixer, MIXERLINECONTROLS *controls, int flags)
+{
+    if (controls->dwLineID != (int)SPEAKERS_LINE || controls->dwControl != MIXERCONTROL_CONTROLTYPE_VOLUME
+        || controls->cbmxctrl < (int)sizeof(MIXERCONTROL))
+        return MIXERR_INVALCONTROL;
+    MIXERCONTROL *control = controls->pamxctrl;
+    memset(control, 0, sizeof *control);
+    control->cbStruct = sizeof *control;
+    control->dwControlID = VOLUME_CONTROL;
+    control->dwControlType = MIXERCONTROL_CONTROLTYPE_VOLUME;
+    strcpy(control->szShortName, "Volume");
+    strcpy(control->szName, "Master Volume");
+    control->lMaximum = MIXER_MAX;
+    return MMSYSERR_NOERROR;
+}
+
+int mixerGetControlDetailsA(int mixer, MIXERCONTROLDETAILS *details, int flags)
+{
+    if (details->dwControlID != VOLUME_CONTROL) return MIXERR_INVALCONTROL;
+    *details->paDetails = *volume_level();
+    return MMSYSERR_NOERROR;
+}
+
+int mixerSetControlDetails(int mixer, MIXERCONTROLDETAILS *details, int flags)
+{
+    if (details->dwControlID != VOLUME_CONTROL) return MIXERR_INVALCONTROL;
+    int value = *details->paDetails;
+    *volume_level() = value < 0 ? 0 : value > MIXER_MAX ? MIXER_MAX : value;
+    return MMSYSERR_NOERROR;
 }

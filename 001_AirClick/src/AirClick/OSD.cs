@@ -435,6 +435,8 @@ namespace AirClick
             //Exclude everything outside the corners of the rounded rectangle
             Region mainRegion = new Region(pen.VisibleClipBounds);
             mainRegion.Exclude(BGPath);
+            // A bounded clip first: libgdiplus (Mono) cannot exclude a path from the unbounded one.
+            pen.SetClip(pen.VisibleClipBounds);
             pen.ExcludeClip(mainRegion);
 
             pen.FillPath(BGBrush, BGPath);
