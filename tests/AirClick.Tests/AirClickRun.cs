@@ -1,5 +1,7 @@
 using System;
+using System.Collections.Generic;
 using System.Diagnostics;
+using System.Drawing;
 using System.IO;
 using System.Reflection;
 using System.Threading;
@@ -18,11 +20,19 @@ namespace AirClick.Tests
         public readonly string Home;
         public readonly string Fifo;
         public readonly Process Process;
+        private readonly List<string> Output = new List<string>();
 
-        public AirClickRun(bool remote)
+        /// <param name="settings">Settings.xml's AirClick elements before the start, if any.</param>
+        public AirClickRun(bool remote, string settings = null)
         {
             Home = Path.Combine(Path.GetTempPath(), "airclick-test-" + Guid.NewGuid().ToString("N"));
             Directory.CreateDirectory(Home);
+            if (settings != null)
+            {
+                Directory.CreateDirectory(Path.GetDirectoryName(SettingsFile));
+                File.WriteAllText(SettingsFile, "<?xml version=\"1.0\" encoding=\"utf-8\"?><Settings><AirClick>"
+                    + settings + "</AirClick></Settings>");
+            }
             var start = new ProcessStartInfo("mono", "--debug \"" + Path.Combine(ProgramDir, "AirClick.exe") + "\"");
             start.UseShellExecute = false;
             start.RedirectStandardOutput = true;
@@ -42,7 +52,7 @@ namespace AirClick.Tests
                 start.EnvironmentVariables["AIRCLICK_REMOTE_REPORT_LENGTH"] = "9";
             }
             Process = Process.Start(start);
-            Process.OutputDataReceived += (s, e) => { if (e.Data != null) Console.WriteLine(e.Data); };
+            Process.OutputDataReceived += (s, e) => { if (e.Data != null) lock (Output) Output.Add(e.Data); };
             Process.ErrorDataReceived += (s, e) => { if (e.Data != null) Console.WriteLine(e.Data); };
             Process.BeginOutputReadLine();
             Process.BeginErrorReadLine();
@@ -59,6 +69,41 @@ namespace AirClick.Tests
             string found = "";
             WaitFor(() => File.Exists(SettingsFile) && (found = File.ReadAllText(SettingsFile)).Contains(text), 20000);
             return found;
+        }
+
+        /// <summary>What the program (and the COM stand-ins in it) printed so far.</summary>
+        public string[] Lines()
+        {
+            lock (Output) return Output.ToArray();
+        }
+
+        /// <summary>Plays the steps on the stand-in remote (stubs/remote/remote) and waits until they are done.</summary>
+        public void Remote(params string[] steps)
+        {
+            var start = new ProcessStartInfo(Path.Combine(Root, "stubs/remote/remote"), string.Join(" ", steps));
+            start.UseShellExecute = false;
+            start.EnvironmentVariables["AIRCLICK_REMOTE_FIFO"] = Fifo;
+            start.EnvironmentVariables["AIRCLICK_REMOTE_REPORT_LENGTH"] = "9";
+            using (var p = Process.Start(start)) p.WaitForExit();
+        }
+
+        /// <summary>Quits as a user does: the tray icon's menu, then its first item, Quit AirClick.</summary>
+        public bool Quit()
+        {
+            Point icon = Tray.Icon();
+            Run("xdotool", "mousemove " + icon.X + " " + icon.Y + " click 3");
+            Thread.Sleep(1000);
+            Run("xdotool", "key Down Return");
+            return Process.WaitForExit(10000);
+        }
+
+        /// <summary>
+        /// Whether the program is up within 20 s: its main window is there (it handles the remote's
+        /// reports from then on) and it holds the remote's FIFO open, when there is a remote.
+        /// </summary>
+        public bool Ready()
+        {
+            return WaitFor(() => (Fifo == null || HoldsOpen(Fifo)) && Run("xdotool", "search --name ^AirClick$").Trim() != "", 20000);
         }
 
         /// <summary>Whether the program holds the file open.</summary>

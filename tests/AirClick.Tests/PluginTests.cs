@@ -14,9 +14,7 @@ namespace AirClick.Tests
         [Fact]
         public void TheProgramLoadsAllEightPluginsFromItsPluginsFolder()
         {
-            var plugins = new PluginCollection(Path.Combine(AirClickRun.ProgramDir, "Plugins"), ".acp");
-            plugins.Load();
-            var names = Enumerable.Range(0, plugins.Count).Select(i => plugins[i].Name).OrderBy(n => n);
+            var names = ProgramMenu.Names().OrderBy(n => n);
             Assert.Equal(new[] { "Internet Explorer", "iTunes", "PowerDVD", "PowerPoint", "SendKeys",
                 "Windows Media Player", "Winamp", "WinDVD" }.OrderBy(n => n), names);
         }

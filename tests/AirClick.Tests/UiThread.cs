@@ -6,36 +6,33 @@ using System.Windows.Forms;
 
 namespace AirClick.Tests
 {
-    /// <summary>A Windows Forms thread with its message loop, as the program's own, for in-process tests.</summary>
-    public sealed class UiThread : IDisposable
+    /// <summary>
+    /// The one Windows Forms thread with its message loop, as the program's own, on which the
+    /// in-process tests create forms (Mono's Windows Forms hangs when several threads do).
+    /// </summary>
+    public static class UiThread
     {
-        private Form Invoker;
-        private readonly Thread Thread;
+        private static Form Invoker;
 
-        public UiThread()
+        public static void Invoke(Action action)
         {
-            var ready = new ManualResetEvent(false);
-            Thread = new Thread(() =>
-            {
-                Invoker = new Form();
-                IntPtr handle = Invoker.Handle;
-                ready.Set();
-                Application.Run();
-            });
-            Thread.SetApartmentState(ApartmentState.STA);
-            Thread.Start();
-            ready.WaitOne();
-        }
-
-        public void Invoke(Action action)
-        {
+            lock (typeof(UiThread))
+                if (Invoker == null)
+                {
+                    var ready = new ManualResetEvent(false);
+                    var thread = new Thread(() =>
+                    {
+                        Invoker = new Form();
+                        IntPtr handle = Invoker.Handle;
+                        ready.Set();
+                        Application.Run();
+                    });
+                    thread.IsBackground = true;
+                    thread.SetApartmentState(ApartmentState.STA);
+                    thread.Start();
+                    ready.WaitOne();
+                }
             Invoker.Invoke(action);
-        }
-
-        public void Dispose()
-        {
-            Invoker.BeginInvoke((Action)Application.ExitThread);
-            Thread.Join(10000);
         }
 
         /// <summary>The named X window's place on the screen, or an empty one when it is not viewable.</summary>
@@ -45,6 +42,28 @@ namespace AirClick.Tests
             if (!info.Contains("IsViewable")) return Rectangle.Empty;
             Func<string, int> value = label => int.Parse(Regex.Match(info, label + @":\s+(-?\d+)").Groups[1].Value);
             return new Rectangle(value("Absolute upper-left X"), value("Absolute upper-left Y"), value("Width"), value("Height"));
+        }
+
+        /// <summary>
+        /// The OSD's size for a message, as the OSD works it out: the widest element and the
+        /// elements' heights, with the text's shadow, padding and gaps (the picture placeholders are 48 square).
+        /// </summary>
+        public static Size OsdSize(string text, bool picture, bool bar)
+        {
+            Size measured;
+            using (var g = Graphics.FromImage(new Bitmap(1, 1)))
+                measured = Size.Round(g.MeasureString(text, new Font("Arial", 30, FontStyle.Bold, GraphicsUnit.Pixel)));
+            int width = Math.Max(Math.Max(measured.Width + 2, picture ? 48 : 0), bar ? 150 + 2 : 0) + 2 * 10;
+            int elements = 1 + (picture ? 1 : 0) + (bar ? 1 : 0);
+            int height = measured.Height + 2 + (picture ? 48 : 0) + (bar ? 15 + 2 : 0) + 2 * 15 + (elements - 1) * 5;
+            return new Size(width, height);
+        }
+
+        /// <summary>Whether the OSD shows a message of that size at the centre of the screen within the time.</summary>
+        public static bool OsdShows(Size size, int milliseconds)
+        {
+            var centred = new Rectangle(new Point(1024 / 2 - size.Width / 2, 768 / 2 - size.Height / 2), size);
+            return AirClickRun.WaitFor(() => WindowOnScreen("AirClick Display") == centred, milliseconds);
         }
 
         /// <summary>The brightest red, green or blue value in that part of the screen.</summary>

@@ -19,9 +19,8 @@ namespace AirClick.Tests
         [Fact]
         public void TheOsdShowsTextPictureAndBarAtTheCentreThenFadesAndHides()
         {
-            using (var ui = new UiThread())
             {
-                ui.Invoke(() =>
+                UiThread.Invoke(() =>
                 {
                     OSD.Initialize();
                     OSD.Display("Test\nMessage", OSD.DisplayGraphic.play, 0.5f);
@@ -29,10 +28,7 @@ namespace AirClick.Tests
                 Rectangle window = Rectangle.Empty;
                 Assert.True(AirClickRun.WaitFor(() => !(window = UiThread.WindowOnScreen("AirClick Display")).IsEmpty, 3000));
 
-                Size text;
-                using (var g = Graphics.FromImage(new Bitmap(1, 1)))
-                    text = Size.Round(g.MeasureString("Test\nMessage", new Font("Arial", 30, FontStyle.Bold, GraphicsUnit.Pixel)));
-                var expected = new Size(Math.Max(text.Width + 2, 150 + 2) + 2 * 10, text.Height + 2 + 48 + 15 + 2 + 2 * 15 + 2 * 5);
+                Size expected = UiThread.OsdSize("Test\nMessage", true, true);
                 Assert.Equal(expected, window.Size);
                 Assert.Equal(new Point(1024 / 2 - expected.Width / 2, 768 / 2 - expected.Height / 2), window.Location);
 

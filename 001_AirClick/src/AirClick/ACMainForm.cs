@@ -268,7 +268,9 @@ namespace AirClick
         #region AirClick Menu
         private void ExitMenuItem_Click(object sender, EventArgs e)
         {
-            Application.Exit();
+            // Closing the main form raises FormClosed (Application.Exit does not under Mono),
+            // then ends Application.Run.
+            Close();
         }
 
         private void AboutMenuItem_Click(object sender, EventArgs e)

@@ -1,0 +1,148 @@
+using System;
+using System.IO;
+using System.Linq;
+using System.Threading;
+using System.Windows.Forms;
+using Xunit;
+
+namespace AirClick.Tests
+{
+    /// <summary>The remote driving the started program: buttons, holds, switching, icons, Quit and About.</summary>
+    public class RemoteTests
+    {
+        private const string PlayPause = "Winamp v1.x: WM_COMMAND 40045", Previous = "Winamp v1.x: WM_COMMAND 40044",
+            Rewind5s = "Winamp v1.x: WM_COMMAND 40061";
+
+        public RemoteTests()
+        {
+            AirClickRun.UseProgramAssemblies();
+            Tray.Ensure();
+        }
+
+        [Fact]
+        public void PressesHoldsAndReleasesReachTheChosenPluginByItsButtonsRules()
+        {
+            using (var winamp = new StandIn("winamp"))
+            using (var run = new AirClickRun(remote: true, settings: ProgramMenu.Selected("Winamp")))
+            {
+                Assert.True(run.Ready());
+                run.Remote("play:100");
+                run.Remote("back:100");     // released before Rewind's 500 ms: Previous
+                run.Remote("back:1300");    // Rewind after 500 ms, repeating every 500 ms; the release only stops it
+                Thread.Sleep(1000);
+                string[] commands = winamp.Lines().Where(l => l.Contains("WM_COMMAND")).ToArray();
+                Assert.Equal(new[] { PlayPause, Previous }, commands.Take(2));
+                Assert.NotEmpty(commands.Skip(2));
+                Assert.All(commands.Skip(2), c => Assert.Equal(Rewind5s, c));
+            }
+        }
+
+        [Fact]
+        public void AKeyHeldBeforeAnotherActsAsItsModifier()
+        {
+            using (var run = new AirClickRun(remote: true, settings: ProgramMenu.Selected("SendKeys")))
+            {
+                Assert.True(run.Ready());
+                run.Remote("volup:100");
+                Thread.Sleep(500);
+                Assert.True(UiThread.WindowOnScreen("SendKeys Key Setup").IsEmpty);
+                run.Remote("voldown:100", "voldown+volup:100");   // SendKeys' Menu button: Volume Up with Volume Down held
+                Assert.True(AirClickRun.WaitFor(() => !UiThread.WindowOnScreen("SendKeys Key Setup").IsEmpty, 5000));
+            }
+        }
+
+        [Fact]
+        public void TheTrayIconShowsConnectedReceivingAndDisconnected()
+        {
+            using (var run = new AirClickRun(remote: true, settings: ProgramMenu.Selected("SendKeys")))
+            {
+                Assert.True(AirClickRun.WaitFor(() => Tray.IconColour() == Tray.Connected, 20000), "connected at start");
+                var hold = new Thread(() => run.Remote("forward:2500"));
+                hold.Start();
+                Assert.True(AirClickRun.WaitFor(() => Tray.IconColour() == Tray.Receiving, 2000), "receiving");
+                hold.Join();
+                Assert.True(AirClickRun.WaitFor(() => Tray.IconColour() == Tray.Connected, 2000), "connected after the release");
+            }
+            using (var run = new AirClickRun(remote: false))
+                Assert.True(AirClickRun.WaitFor(() => Tray.IconColour() == Tray.Disconnected, 20000), "disconnected");
+        }
+
+        [Fact]
+        public void PlayWithVolumeSwitchesPluginsRoundTheMenuAndQuitKeepsTheChoice()
+        {
+            string[] menu = ProgramMenu.Names();
+            int last = menu.Length - 1;
+            using (var run = new AirClickRun(remote: true, settings: ProgramMenu.Selected(last)))
+            {
+                Assert.True(run.Ready());
+                run.Remote("play:200", "play+voldown:100", "play:100");   // the next one: round to the first
+                Assert.True(UiThread.OsdShows(UiThread.OsdSize("Now Controlling\n" + menu[0], false, false), 3000));
+                run.Remote("play:200", "play+volup:100", "play:100", "none:300", "play:200", "play+volup:100", "play:100");
+                Assert.True(UiThread.OsdShows(UiThread.OsdSize("Now Controlling\n" + menu[last - 1], false, false), 3000));
+                Assert.True(run.Quit());
+                Assert.Contains("<SelectedPlugin>" + menu[last - 1], File.ReadAllText(run.SettingsFile));
+                File.Copy(run.SettingsFile, Path.Combine(Path.GetTempPath(), "airclick-switch.xml"), true);
+            }
+            string saved = File.ReadAllText(Path.Combine(Path.GetTempPath(), "airclick-switch.xml"));
+            string elements = saved.Substring(saved.IndexOf("<AirClick>") + 10, saved.IndexOf("</AirClick>") - saved.IndexOf("<AirClick>") - 10);
+            using (var run = new AirClickRun(remote: true, settings: elements))
+            {
+                Assert.True(run.Ready());
+                run.Remote("play:200", "play+volup:100", "play:100");   // the next start checked the saved one
+                Assert.True(UiThread.OsdShows(UiThread.OsdSize("Now Controlling\n" + menu[last - 2], false, false), 3000));
+                Assert.True(run.Quit());
+                Assert.Contains("<SelectedPlugin>" + menu[last - 2], File.ReadAllText(run.SettingsFile));
+            }
+        }
+
+        [Fact]
+        public void TheKeySequenceShows30Lives()
+        {
+            using (var run = new AirClickRun(remote: true, settings: ProgramMenu.Selected("SendKeys")))
+            {
+                Assert.True(run.Ready());
+                run.Remote("volup:60", "none:60", "volup:60", "none:60", "voldown:60", "none:60", "voldown:60", "none:60",
+                    "back:60", "none:60", "forward:60", "none:60", "back:60", "none:60", "forward:60", "none:60",
+                    "play:60", "none:60", "play:60", "none:60", "volup+voldown:60", "none:100");
+                Assert.True(UiThread.OsdShows(UiThread.OsdSize("30 lives", false, true), 3000));
+            }
+        }
+
+        [Fact]
+        public void AboutShowsTheRemotesHardwareVersion()
+        {
+            string home = Path.Combine(Path.GetTempPath(), "airclick-about-" + Guid.NewGuid().ToString("N"));
+            Directory.CreateDirectory(home);
+            string fifo = Path.Combine(home, "remote.fifo");
+            AirClickRun.Run("mkfifo", fifo);
+            Environment.SetEnvironmentVariable("XDG_CONFIG_HOME", home);
+            Environment.SetEnvironmentVariable("AIRCLICK_REMOTE_FIFO", fifo);
+            Environment.SetEnvironmentVariable("AIRCLICK_REMOTE_VID", "77d");
+            Environment.SetEnvironmentVariable("AIRCLICK_REMOTE_PID", "1016");
+            Environment.SetEnvironmentVariable("AIRCLICK_REMOTE_VERSION", "107");
+            Environment.SetEnvironmentVariable("AIRCLICK_REMOTE_REPORT_LENGTH", "9");
+            try
+            {
+                {
+                    string shown = null;
+                    UiThread.Invoke(() =>
+                    {
+                        var form = new ACMainForm("2.0.0");
+                        typeof(ACMainForm).GetMethod("AboutMenuItem_Click", System.Reflection.BindingFlags.NonPublic
+                            | System.Reflection.BindingFlags.Instance).Invoke(form, new object[] { null, EventArgs.Empty });
+                        Form about = Application.OpenForms.Cast<Form>().First(f => f.Text == "About AirClick");
+                        shown = string.Join("|", about.Controls.Cast<Control>().SelectMany(c => c.Controls.Cast<Control>()).Select(c => c.Text));
+                        about.Close();
+                        form.Dispose();
+                    });
+                    Assert.Contains("Hardware Version : 107", shown);
+                    Assert.Contains("Software Version : 2.0.0", shown);
+                }
+            }
+            finally
+            {
+                Environment.SetEnvironmentVariable("AIRCLICK_REMOTE_FIFO", null);
+            }
+        }
+    }
+}
