@@ -103,7 +103,7 @@ namespace AirClick.Tests
         /// </summary>
         public bool Ready()
         {
-            return WaitFor(() => (Fifo == null || HoldsOpen(Fifo)) && Run("xdotool", "search --name ^AirClick$").Trim() != "", 20000);
+            return WaitFor(() => (Fifo == null || HoldsOpen(Fifo)) && !UiThread.WindowOnScreen("AirClick").IsEmpty, 20000);
         }
 
         /// <summary>Whether the program holds the file open.</summary>

@@ -38,7 +38,8 @@ namespace AirClick.Tests
         /// <summary>The named X window's place on the screen, or an empty one when it is not viewable.</summary>
         public static Rectangle WindowOnScreen(string name)
         {
-            string info = AirClickRun.Run("xwininfo", "-name \"" + name + "\"");
+            string[] ids = AirClickRun.Run("xdotool", "search --onlyvisible --name \"^" + name + "$\"").Split('\n');
+            string info = ids[0] == "" ? "" : AirClickRun.Run("xwininfo", "-id " + ids[0]);
             if (!info.Contains("IsViewable")) return Rectangle.Empty;
             Func<string, int> value = label => int.Parse(Regex.Match(info, label + @":\s+(-?\d+)").Groups[1].Value);
             return new Rectangle(value("Absolute upper-left X"), value("Absolute upper-left Y"), value("Width"), value("Height"));

@@ -202,7 +202,7 @@ namespace Appcasting
             int Length = rsize.IndexOf('.') + decNum;
             if (decNum > 0)
                 Length++;
-            if (Length > 0 && rsize.Length > Length)
+            if (rsize.IndexOf('.') > 0 && rsize.Length > Length)
                 rsize = rsize.Substring(0, Length);
 
             switch (pow)
