@@ -23,7 +23,8 @@ namespace AirClick.Tests
         private readonly List<string> Output = new List<string>();
 
         /// <param name="settings">Settings.xml's AirClick elements before the start, if any.</param>
-        public AirClickRun(bool remote, string settings = null)
+        /// <param name="environment">More of the program's environment, as NAME=value.</param>
+        public AirClickRun(bool remote, string settings = null, params string[] environment)
         {
             Home = Path.Combine(Path.GetTempPath(), "airclick-test-" + Guid.NewGuid().ToString("N"));
             Directory.CreateDirectory(Home);
@@ -41,6 +42,8 @@ namespace AirClick.Tests
             start.EnvironmentVariables["XDG_CONFIG_HOME"] = Path.Combine(Home, ".config");
             start.EnvironmentVariables["MONO_IOMAP"] = "all";
             start.EnvironmentVariables["LD_LIBRARY_PATH"] = Path.Combine(Root, "stubs/win32/bin");
+            foreach (string variable in environment)
+                start.EnvironmentVariables[variable.Substring(0, variable.IndexOf('='))] = variable.Substring(variable.IndexOf('=') + 1);
             if (remote)
             {
                 Fifo = Path.Combine(Home, "remote.fifo");
@@ -155,6 +158,7 @@ namespace AirClick.Tests
 
         public void Dispose()
         {
+            Run("pkill", "-P " + Process.Id);   // the programs it started
             if (!Process.HasExited) Process.Kill();
             Process.WaitForExit(10000);
             try { Directory.Delete(Home, true); } catch (IOException) { }

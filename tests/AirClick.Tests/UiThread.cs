@@ -67,6 +67,21 @@ namespace AirClick.Tests
             return AirClickRun.WaitFor(() => WindowOnScreen("AirClick Display") == centred, milliseconds);
         }
 
+        /// <summary>
+        /// How many pixels of the OSD's progress bar are filled, for a message with text, picture
+        /// and bar shown at full opacity: the bar is 150 wide, centred, 32 above the OSD's bottom.
+        /// </summary>
+        public static int OsdBarFill(string text)
+        {
+            Size size = OsdSize(text, true, true);
+            var row = new Rectangle(1024 / 2 - size.Width / 2 + size.Width / 2 - 75 + 1, 768 / 2 - size.Height / 2 + size.Height - 32 + 7, 149, 1);
+            Thread.Sleep(400);
+            int filled = 1;
+            for (int x = 0; x < row.Width; x++)
+                if (Brightest(new Rectangle(row.X + x, row.Y, 1, 1)) > 200) filled++;
+            return filled;
+        }
+
         /// <summary>The brightest red, green or blue value in that part of the screen.</summary>
         public static int Brightest(Rectangle area)
         {
