@@ -90,11 +90,11 @@ namespace AirClick.Tests
             using (var p = Process.Start(start)) p.WaitForExit();
         }
 
-        /// <summary>Quits as a user does: the tray icon's menu, then its first item, Quit AirClick.</summary>
-        public bool Quit()
+        /// <summary>Quits as a user does: the tray icon's menu (from a right click, or the given button), then its first item, Quit AirClick.</summary>
+        public bool Quit(int mouseButton = 3)
         {
             Point icon = Tray.Icon();
-            Run("xdotool", "mousemove " + icon.X + " " + icon.Y + " click 3");
+            Run("xdotool", "mousemove " + icon.X + " " + icon.Y + " click " + mouseButton);
             Thread.Sleep(1000);
             Run("xdotool", "key Down Return");
             return Process.WaitForExit(10000);

@@ -96,6 +96,16 @@ namespace AirClick.Tests
         }
 
         [Fact]
+        public void ALeftClickOnTheTrayIconOpensItsMenu()
+        {
+            using (var run = new AirClickRun(remote: false, settings: "<CheckForUpdates>False</CheckForUpdates>"))
+            {
+                Assert.True(run.Ready());
+                Assert.True(run.Quit(mouseButton: 1));
+            }
+        }
+
+        [Fact]
         public void TheKeySequenceShows30Lives()
         {
             using (var run = new AirClickRun(remote: true, settings: ProgramMenu.Selected("SendKeys")))
@@ -109,35 +119,41 @@ namespace AirClick.Tests
         }
 
         [Fact]
-        public void AboutShowsTheRemotesHardwareVersion()
+        public void AboutShowsTheRemotesHardwareVersionOrThatItIsNotConnected()
         {
             string home = Path.Combine(Path.GetTempPath(), "airclick-about-" + Guid.NewGuid().ToString("N"));
             Directory.CreateDirectory(home);
             string fifo = Path.Combine(home, "remote.fifo");
             AirClickRun.Run("mkfifo", fifo);
             Environment.SetEnvironmentVariable("XDG_CONFIG_HOME", home);
-            Environment.SetEnvironmentVariable("AIRCLICK_REMOTE_FIFO", fifo);
             Environment.SetEnvironmentVariable("AIRCLICK_REMOTE_VID", "77d");
             Environment.SetEnvironmentVariable("AIRCLICK_REMOTE_PID", "1016");
             Environment.SetEnvironmentVariable("AIRCLICK_REMOTE_VERSION", "107");
             Environment.SetEnvironmentVariable("AIRCLICK_REMOTE_REPORT_LENGTH", "9");
+            // The main form made in this process, its About menu item clicked: what the About window shows.
+            Func<string> about = () =>
+            {
+                string shown = null;
+                UiThread.Invoke(() =>
+                {
+                    var form = new ACMainForm("2.0.0");
+                    typeof(ACMainForm).GetMethod("AboutMenuItem_Click", System.Reflection.BindingFlags.NonPublic
+                        | System.Reflection.BindingFlags.Instance).Invoke(form, new object[] { null, EventArgs.Empty });
+                    Form window = Application.OpenForms.Cast<Form>().First(f => f.Text == "About AirClick");
+                    shown = string.Join("|", window.Controls.Cast<Control>().SelectMany(c => c.Controls.Cast<Control>()).Select(c => c.Text));
+                    window.Close();
+                    form.Dispose();
+                });
+                return shown;
+            };
             try
             {
-                {
-                    string shown = null;
-                    UiThread.Invoke(() =>
-                    {
-                        var form = new ACMainForm("2.0.0");
-                        typeof(ACMainForm).GetMethod("AboutMenuItem_Click", System.Reflection.BindingFlags.NonPublic
-                            | System.Reflection.BindingFlags.Instance).Invoke(form, new object[] { null, EventArgs.Empty });
-                        Form about = Application.OpenForms.Cast<Form>().First(f => f.Text == "About AirClick");
-                        shown = string.Join("|", about.Controls.Cast<Control>().SelectMany(c => c.Controls.Cast<Control>()).Select(c => c.Text));
-                        about.Close();
-                        form.Dispose();
-                    });
-                    Assert.Contains("Hardware Version : 107", shown);
-                    Assert.Contains("Software Version : 2.0.0", shown);
-                }
+                Environment.SetEnvironmentVariable("AIRCLICK_REMOTE_FIFO", fifo);
+                string connected = about();
+                Assert.Contains("Hardware Version : 107", connected);
+                Assert.Contains("Software Version : 2.0.0", connected);
+                Environment.SetEnvironmentVariable("AIRCLICK_REMOTE_FIFO", null);
+                Assert.Contains("AirClick USB not connected", about());
             }
             finally
             {
