@@ -53,7 +53,7 @@ static const GUID HidGuid = { 0x4D1E55B2, 0xF16F, 0x11CF, { 0x88, 0xCB, 0x00, 0x
 
 /* ---- the stand-in remote's configuration ---- */
 
-static int remote_number(const char *name, int base)
+static int env_number(const char *name, int base)
 {
     const char *v = getenv(name);
     return v && *v ? (int)strtol(v, NULL, base) : -1;
@@ -62,16 +62,16 @@ static int remote_number(const char *name, int base)
 static int remote_present(void)
 {
     const char *fifo = getenv("AIRCLICK_REMOTE_FIFO");
-    return fifo && *fifo && remote_number("AIRCLICK_REMOTE_VID", 16) >= 0
-        && remote_number("AIRCLICK_REMOTE_PID", 16) >= 0
-        && remote_number("AIRCLICK_REMOTE_VERSION", 16) >= 0
-        && remote_number("AIRCLICK_REMOTE_REPORT_LENGTH", 10) > 0;
+    return fifo && *fifo && env_number("AIRCLICK_REMOTE_VID", 16) >= 0
+        && env_number("AIRCLICK_REMOTE_PID", 16) >= 0
+        && env_number("AIRCLICK_REMOTE_VERSION", 16) >= 0
+        && env_number("AIRCLICK_REMOTE_REPORT_LENGTH", 10) > 0;
 }
 
 static void remote_path(char *buf, size_t size)
 {
     snprintf(buf, size, "\\\\?\\hid#vid_%04x&pid_%04x#stand-in#{4d1e55b2-f16f-11cf-88cb-001111000030}",
-             remote_number("AIRCLICK_REMOTE_VID", 16), remote_number("AIRCLICK_REMOTE_PID", 16));
+             env_number("AIRCLICK_REMOTE_VID", 16), env_number("AIRCLICK_REMOTE_PID", 16));
 }
 
 /* ---- hid.dll ---- */
@@ -92,9 +92,9 @@ static int is_remote_handle(intptr_t h)
 BOOL HidD_GetAttributes(intptr_t device, HIDD_ATTRIBUTES *attributes)
 {
     if (!is_remote_handle(device)) return 0;
-    attributes->VendorID = (uint16_t)remote_number("AIRCLICK_REMOTE_VID", 16);
-    attributes->ProductID = (uint16_t)remote_number("AIRCLICK_REMOTE_PID", 16);
-    attributes->VersionNumber = (uint16_t)remote_number("AIRCLICK_REMOTE_VERSION", 16);
+    attributes->VendorID = (uint16_t)env_number("AIRCLICK_REMOTE_VID", 16);
+    attributes->ProductID = (uint16_t)env_number("AIRCLICK_REMOTE_PID", 16);
+    attributes->VersionNumber = (uint16_t)env_number("AIRCLICK_REMOTE_VERSION", 16);
     return 1;
 }
 
@@ -103,7 +103,7 @@ BOOL HidD_GetPreparsedData(intptr_t device, int **preparsed)
 {
     if (!is_remote_handle(device)) return 0;
     *preparsed = malloc(sizeof(int));
-    **preparsed = remote_number("AIRCLICK_REMOTE_REPORT_LENGTH", 10);
+    **preparsed = env_number("AIRCLICK_REMOTE_REPORT_LENGTH", 10);
     return 1;
 }
 
@@ -262,7 +262,7 @@ static int mixer_volume = -1;
 static int *volume_level(void)
 {
     if (mixer_volume < 0) {
-        int start = remote_number("AIRCLICK_MIXER_VOLUME", 10);
+        int start = env_number("AIRCLICK_MIXER_VOLUME", 10);
         mixer_volume = start < 0 ? MIXER_MAX / 2 : start > MIXER_MAX ? MIXER_MAX : start;
     }
     return &mixer_volume;
