@@ -1,7 +1,9 @@
 // Stand-in for the iTunes COM interop assembly (iTunesLib) and for iTunes itself, which these
 // machines lack: only the members the iTunes plug-in calls. Creating an iTunesAppClass gives a
 // real COM wrapper (Marshal.ReleaseComObject works on it) around the one stand-in player below,
-// whose state outlives each connection; every change is printed on standard output.
+// whose state outlives each connection; every change is printed on standard output. As iTunes
+// opens its window when a connection starts it, a connection starts the program named by
+// AIRCLICK_ITUNES_PROGRAM (the stand-in window, stubs/apps), when set and no iTunes window is open.
 using System;
 using System.Runtime.CompilerServices;
 using System.Runtime.InteropServices;
@@ -79,6 +81,18 @@ namespace iTunesLib
         private static ITPlayerState state = ITPlayerState.ITPlayerStateStopped;
         private static int track = 1;
         private static int volume = 50;
+
+        [DllImport("user32.dll", CharSet = CharSet.Ansi)]
+        private static extern IntPtr FindWindow(string className, string windowName);
+
+        public Player()
+        {
+            string program = Environment.GetEnvironmentVariable("AIRCLICK_ITUNES_PROGRAM");
+            if (program == null || FindWindow("iTunes", null) != IntPtr.Zero) return;
+            System.Diagnostics.Process.Start(program);
+            for (int i = 0; i < 50 && FindWindow("iTunes", null) == IntPtr.Zero; i++)
+                System.Threading.Thread.Sleep(100);
+        }
 
         public void PlayPause()
         {

@@ -84,6 +84,27 @@ namespace AirClick.Tests
         }
 
         [Fact]
+        public void AnITunesWindowOpenedForAPressIsMinimisedAndClosedAfterIt()
+        {
+            using (var run = new AirClickRun(true, ProgramMenu.Selected("iTunes"), "AIRCLICK_ITUNES_PROGRAM=" + Path.Combine(StandIn.Programs, "iTunes.exe")))
+            {
+                Assert.True(run.Ready());
+                run.Remote("play:100");   // the connection opens the iTunes window
+                Assert.True(AirClickRun.WaitFor(() => run.Lines().Contains("iTunes: closed"), 10000));
+                Assert.Equal(new[] { "iTunes: ITPlayerStatePlaying", "iTunes: WM_SYSCOMMAND MINIMIZE", "iTunes: WM_SYSCOMMAND CLOSE",
+                    "iTunes: closed" }, Said(run, "iTunes:").Where(l => l != "iTunes: open"));
+                using (var window = new StandIn("itunes"))   // already open: left as it is
+                {
+                    Assert.True(AirClickRun.WaitFor(() => window.Lines().Contains("iTunes: open"), 5000));
+                    run.Remote("play:100");
+                    Thread.Sleep(1000);
+                    Assert.Equal("iTunes: ITPlayerStateStopped", Said(run, "iTunes:").Last());
+                    Assert.Equal(new[] { "iTunes: open" }, window.Lines());
+                }
+            }
+        }
+
+        [Fact]
         public void PowerDvdIsStartedFromItsDefaultPathAndPlaysSeeksAndSkips()
         {
             string programFiles = Path.Combine(Path.GetTempPath(), "airclick-programfiles-" + Guid.NewGuid().ToString("N"));
