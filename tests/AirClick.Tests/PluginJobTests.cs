@@ -158,7 +158,7 @@ namespace AirClick.Tests
         }
 
         [Fact]
-        public void SendKeysSetupWindowKeepsSavesAndRestoresTheKeys()
+        public void SendKeysTypesItsKeysAndItsSetupWindowKeepsSavesAndRestoresThem()
         {
             string saved = Path.Combine(AirClickRun.ProgramDir, "Plugins/SendKeys.xml");
             File.Delete(saved);
@@ -175,7 +175,7 @@ namespace AirClick.Tests
                         AirClickRun.Run("xdotool", "key Tab");
                     }
                     AirClickRun.Run("xdotool", "key ctrl+a");
-                    AirClickRun.Run("xdotool", "type <&>");
+                    AirClickRun.Run("xdotool", "type u");
                     AirClickRun.Run("xdotool", "key Return");   // OK
                     Assert.True(AirClickRun.WaitFor(() => File.Exists(saved), 5000));
                     string text = File.ReadAllText(saved);
@@ -183,7 +183,17 @@ namespace AirClick.Tests
                     Assert.Contains("<REW>r</REW>", text);
                     Assert.Contains("<FF>f</FF>", text);
                     Assert.Contains("<VOLDOWN>d</VOLDOWN>", text);
-                    Assert.Contains("<VOLUP>&lt;&amp;&gt;</VOLUP>", text);
+                    Assert.Contains("<VOLUP>u</VOLUP>", text);
+
+                    // The keys are typed into the focused control of the active window: the first box, at its text's end.
+                    OpenKeySetup(run);
+                    UiThread.Activate("SendKeys Key Setup");
+                    ClickFirstBox();
+                    AirClickRun.Run("xdotool", "key End");
+                    run.Remote("play:100", "none:100", "back:100", "none:100", "forward:100", "none:100", "voldown:100", "none:100", "volup:100");
+                    Thread.Sleep(300);
+                    AirClickRun.Run("xdotool", "key Return");
+                    Assert.True(AirClickRun.WaitFor(() => File.ReadAllText(saved).Contains("<PLAY>pprfdu</PLAY>"), 5000));
 
                     // Cancel puts the saved keys back.
                     OpenKeySetup(run);
@@ -195,9 +205,10 @@ namespace AirClick.Tests
                     OpenKeySetup(run);
                     AirClickRun.Run("xdotool", "key Return");
                     Thread.Sleep(1000);
-                    Assert.Contains("<PLAY>p</PLAY>", File.ReadAllText(saved));
+                    Assert.Contains("<PLAY>pprfdu</PLAY>", File.ReadAllText(saved));
                 }
-                File.WriteAllText(saved, File.ReadAllText(saved).Replace("<REW>r</REW>", "<REW>{LEFT}~</REW>"));
+                File.WriteAllText(saved, File.ReadAllText(saved).Replace("<REW>r</REW>", "<REW>{LEFT}~</REW>")
+                    .Replace("<VOLUP>u</VOLUP>", "<VOLUP>&lt;&amp;&gt;</VOLUP>"));
                 using (var run = new AirClickRun(true, ProgramMenu.Selected("SendKeys")))
                 {
                     Assert.True(run.Ready());
@@ -207,7 +218,7 @@ namespace AirClick.Tests
                     Assert.True(AirClickRun.WaitFor(() => File.Exists(saved), 5000));
                     Thread.Sleep(300);
                     string text = File.ReadAllText(saved);
-                    Assert.Contains("<PLAY>p</PLAY>", text);
+                    Assert.Contains("<PLAY>pprfdu</PLAY>", text);
                     Assert.Contains("<REW>{LEFT}~</REW>", text);
                     Assert.Contains("<VOLUP>&lt;&amp;&gt;</VOLUP>", text);
                 }

@@ -1,5 +1,6 @@
 using System;
 using System.Drawing;
+using System.Runtime.InteropServices;
 using System.Text.RegularExpressions;
 using System.Threading;
 using System.Windows.Forms;
@@ -43,6 +44,26 @@ namespace AirClick.Tests
             if (!info.Contains("IsViewable")) return Rectangle.Empty;
             Func<string, int> value = label => int.Parse(Regex.Match(info, label + @":\s+(-?\d+)").Groups[1].Value);
             return new Rectangle(value("Absolute upper-left X"), value("Absolute upper-left Y"), value("Width"), value("Height"));
+        }
+
+        [DllImport("libX11.so.6")] private static extern IntPtr XOpenDisplay(IntPtr name);
+        [DllImport("libX11.so.6")] private static extern IntPtr XDefaultRootWindow(IntPtr display);
+        [DllImport("libX11.so.6")] private static extern IntPtr XInternAtom(IntPtr display, string name, bool onlyIfExists);
+        [DllImport("libX11.so.6")] private static extern int XChangeProperty(IntPtr display, IntPtr window, IntPtr property,
+            IntPtr type, int format, int mode, ref IntPtr data, int elements);
+        [DllImport("libX11.so.6")] private static extern int XCloseDisplay(IntPtr display);
+
+        /// <summary>
+        /// Makes the named window the active one, as a window manager does when the user picks it
+        /// (the display has none): _NET_ACTIVE_WINDOW on the root window, where Mono looks for it.
+        /// </summary>
+        public static void Activate(string name)
+        {
+            IntPtr window = (IntPtr)long.Parse(AirClickRun.Run("xdotool", "search --onlyvisible --name \"^" + name + "$\"").Split('\n')[0]);
+            IntPtr display = XOpenDisplay(IntPtr.Zero);
+            XChangeProperty(display, XDefaultRootWindow(display), XInternAtom(display, "_NET_ACTIVE_WINDOW", false),
+                (IntPtr)33 /* XA_WINDOW */, 32, 0 /* PropModeReplace */, ref window, 1);
+            XCloseDisplay(display);
         }
 
         /// <summary>
