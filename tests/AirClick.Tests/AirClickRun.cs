@@ -74,6 +74,14 @@ namespace AirClick.Tests
             return found;
         }
 
+        /// <summary>Settings.xml's AirClick elements now: what the next start is given.</summary>
+        public string SavedSettings()
+        {
+            string text = File.ReadAllText(SettingsFile);
+            int start = text.IndexOf("<AirClick>") + "<AirClick>".Length;
+            return text.Substring(start, text.IndexOf("</AirClick>") - start);
+        }
+
         /// <summary>What the program (and the COM stand-ins in it) printed so far.</summary>
         public string[] Lines()
         {

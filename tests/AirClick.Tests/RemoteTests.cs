@@ -72,6 +72,7 @@ namespace AirClick.Tests
         {
             string[] menu = ProgramMenu.Names();
             int last = menu.Length - 1;
+            string saved;
             using (var run = new AirClickRun(remote: true, settings: ProgramMenu.Selected(last)))
             {
                 Assert.True(run.Ready());
@@ -80,12 +81,10 @@ namespace AirClick.Tests
                 run.Remote("play:200", "play+volup:100", "play:100", "none:300", "play:200", "play+volup:100", "play:100");
                 Assert.True(UiThread.OsdShows(UiThread.OsdSize("Now Controlling\n" + menu[last - 1], false, false), 3000));
                 Assert.True(run.Quit());
-                Assert.Contains("<SelectedPlugin>" + menu[last - 1], File.ReadAllText(run.SettingsFile));
-                File.Copy(run.SettingsFile, Path.Combine(Path.GetTempPath(), "airclick-switch.xml"), true);
+                saved = run.SavedSettings();
+                Assert.Contains("<SelectedPlugin>" + menu[last - 1], saved);
             }
-            string saved = File.ReadAllText(Path.Combine(Path.GetTempPath(), "airclick-switch.xml"));
-            string elements = saved.Substring(saved.IndexOf("<AirClick>") + 10, saved.IndexOf("</AirClick>") - saved.IndexOf("<AirClick>") - 10);
-            using (var run = new AirClickRun(remote: true, settings: elements))
+            using (var run = new AirClickRun(remote: true, settings: saved))
             {
                 Assert.True(run.Ready());
                 run.Remote("play:200", "play+volup:100", "play:100");   // the next start checked the saved one

@@ -47,7 +47,7 @@ namespace AirClick.Tests
             {
                 server.Files["AirClick-2.1.0.zip"] = update;
                 server.Feed(FeedServer.Rss(FeedServer.Channel("AirClick", FeedServer.Item("2.1.0", server.Url + "AirClick-2.1.0.zip", update.Length))));
-                string saved;
+                string saved, settings;
                 using (var run = new AirClickRun(remote: false))
                 {
                     saved = Path.Combine(run.Home, "update.zip");
@@ -56,11 +56,9 @@ namespace AirClick.Tests
                     SaveAs(saved);
                     Assert.True(AirClickRun.WaitFor(() => File.Exists(saved) && File.ReadAllBytes(saved).SequenceEqual(update), 10000));
                     Assert.True(UiThread.OsdShows(UiThread.OsdSize("Update Download Complete", false, false), 5000));
-                    Assert.Contains("<CheckForUpdates>False</CheckForUpdates>", File.ReadAllText(run.SettingsFile));
-                    File.Copy(run.SettingsFile, Path.Combine(Path.GetTempPath(), "airclick-update.xml"), true);
+                    settings = run.SavedSettings();
+                    Assert.Contains("<CheckForUpdates>False</CheckForUpdates>", settings);
                 }
-                string settings = File.ReadAllText(Path.Combine(Path.GetTempPath(), "airclick-update.xml"));
-                settings = settings.Substring(settings.IndexOf("<AirClick>") + 10, settings.IndexOf("</AirClick>") - settings.IndexOf("<AirClick>") - 10);
                 lock (server.Requests) server.Requests.Clear();
                 using (var run = new AirClickRun(remote: false, settings: settings))
                 {
