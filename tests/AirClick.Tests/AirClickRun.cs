@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Generic;
 using System.Diagnostics;
-using System.Drawing;
 using System.IO;
 using System.Reflection;
 using System.Threading;
@@ -101,10 +100,7 @@ namespace AirClick.Tests
         /// <summary>Quits as a user does: the tray icon's menu (from a right click, or the given button), then its first item, Quit AirClick.</summary>
         public bool Quit(int mouseButton = 3)
         {
-            Point icon = Tray.Icon();
-            Run("xdotool", "mousemove " + icon.X + " " + icon.Y + " click " + mouseButton);
-            Thread.Sleep(1000);
-            Run("xdotool", "key Down Return");
+            Tray.ChooseFromMenu("Down Return", mouseButton);
             return Process.WaitForExit(10000);
         }
 

@@ -39,6 +39,15 @@ namespace AirClick.Tests
             throw new InvalidOperationException("no AirClick icon in the tray");
         }
 
+        /// <summary>Opens the icon's menu with a click of the mouse button and picks an item with the keys, as a user does.</summary>
+        public static void ChooseFromMenu(string keys, int mouseButton = 3)
+        {
+            Point icon = Icon();
+            AirClickRun.Run("xdotool", "mousemove " + icon.X + " " + icon.Y + " click " + mouseButton);
+            System.Threading.Thread.Sleep(1000);
+            AirClickRun.Run("xdotool", "key " + keys);
+        }
+
         private static Point Find(Color colour)
         {
             Rectangle panel = UiThread.WindowOnScreen("panel");

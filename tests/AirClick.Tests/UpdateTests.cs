@@ -31,14 +31,6 @@ namespace AirClick.Tests
             AirClickRun.Run("xdotool", "key Return");
         }
 
-        private static void CheckFromTheMenu()
-        {
-            var icon = Tray.Icon();
-            AirClickRun.Run("xdotool", "mousemove " + icon.X + " " + icon.Y + " click 3");
-            Thread.Sleep(1000);
-            AirClickRun.Run("xdotool", "key Down Down Down Return");
-        }
-
         [Fact]
         public void TheCheckAtStartDownloadsANewerVersionAndTheCheckBoxTurnsItOff()
         {
@@ -84,7 +76,7 @@ namespace AirClick.Tests
                 server.Files["AirClickSetup.exe"] = setup;
                 server.Feed(FeedServer.Rss(FeedServer.Channel("AirClick", FeedServer.Item("2.0.1", server.Url + "AirClickSetup.exe", setup.Length))));
                 Assert.True(run.Ready());
-                CheckFromTheMenu();
+                Tray.ChooseFromMenu("Down Down Down Return");   // Check for Updates
                 Assert.True(AirClickRun.WaitFor(() => !UiThread.WindowOnScreen("Software Update").IsEmpty, 10000), "no update dialog");
                 AirClickRun.Run("xdotool", "key Return");
                 SaveAs(Path.Combine(run.Home, "AirClickSetup.exe"));
@@ -101,7 +93,7 @@ namespace AirClick.Tests
                 server.Feed(FeedServer.Rss(FeedServer.Channel("AirClick", FeedServer.Item("2.0.0", server.Url + "same.zip", 1),
                     FeedServer.Item("1.9.0", server.Url + "older.zip", 1))));
                 Assert.True(run.Ready());
-                CheckFromTheMenu();
+                Tray.ChooseFromMenu("Down Down Down Return");   // Check for Updates
                 Assert.True(UiThread.OsdShows(UiThread.OsdSize("No AirClick software updates found.", false, false), 5000));
                 Assert.Contains("appcast.xml", server.Requests);
             }
