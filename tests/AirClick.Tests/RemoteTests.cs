@@ -100,6 +100,7 @@ namespace AirClick.Tests
             using (var run = new AirClickRun(remote: false, settings: "<CheckForUpdates>False</CheckForUpdates>"))
             {
                 Assert.True(run.Ready());
+                Tray.ChooseFromMenu("Escape", mouseButton: 1);
                 Assert.True(run.Quit(mouseButton: 1));
             }
         }

@@ -100,6 +100,22 @@ namespace AirClick.Tests
         }
 
         [Fact]
+        public void ANewerVersionWithoutALengthIsOfferedAtStart()
+        {
+            using (var server = new FeedServer(FeedServer.ProgramPort))
+            {
+                server.Files["appcast.xml"] = File.ReadAllBytes(Path.Combine(AirClickRun.Root, "tests", "data", "appcast-nolength.xml"));
+                using (var run = new AirClickRun(remote: false))
+                {
+                    Assert.True(AirClickRun.WaitFor(() => !UiThread.WindowOnScreen("Software Update").IsEmpty, 20000), "no update dialog");
+                    AirClickRun.Run("xdotool", "key Escape");   // Later
+                    Assert.True(run.Ready());
+                    Assert.Equal(Tray.Disconnected, Tray.IconColour());
+                }
+            }
+        }
+
+        [Fact]
         public void OnlyANewerVersionInTheProgramsChannelIsAnUpdate()
         {
             using (var server = new FeedServer(18047))

@@ -99,7 +99,7 @@ namespace AirClick
             this.AirClickNotifyIcon.Icon = ((Icon)(resources.GetObject("AirClickNotifyIcon.Icon")));
             this.AirClickNotifyIcon.Text = "AirClick";
             this.AirClickNotifyIcon.Visible = true;
-            this.AirClickNotifyIcon.Click += new EventHandler(this.AirClickNotifyIcon_Click);
+            this.AirClickNotifyIcon.MouseClick += new MouseEventHandler(this.AirClickNotifyIcon_Click);
             // 
             // AirClickMenu
             // 
@@ -307,9 +307,9 @@ namespace AirClick
             if (!CheckForUpdates()) OSD.Display("No AirClick software updates found.");
         }
 
-        private void AirClickNotifyIcon_Click(object sender, EventArgs e)
+        private void AirClickNotifyIcon_Click(object sender, MouseEventArgs e)
         {
-            Mouse.SendRightClick();
+            if (e.Button == MouseButtons.Left) Mouse.SendRightClick();
         }
 
         private void AirClickMenuItem_Click(object sender, EventArgs e)
@@ -553,7 +553,7 @@ namespace AirClick
                     "Location: " + v.Location + crlf + crlf +
                     "Size: " + Downloader.FormatBytes(v.Size, 2) + crlf + crlf +
                     "Published: " + v.PubDate + crlf + crlf +
-                    "Descpription:" + crlf + v.Description;
+                    "Description:" + crlf + v.Description;
                 UDDiag.Show();
 
                 if (UDDiag.DownloadNow)

@@ -369,7 +369,7 @@ namespace Appcasting
                     case "enclosure":
                         loc = c.GetAttribute("url");
                         string s = c.GetAttribute("length");
-                        if (s != null)
+                        if (s != "")
                         {
                             size = XmlConvert.ToUInt32(s);
                         }
