@@ -16,16 +16,26 @@
  *   AIRCLICK_REMOTE_REPORT_LENGTH  its input report length in bytes
  * Its path holds vid_XXXX&pid_YYYY; CreateFileA on that path opens the FIFO read/write
  * through Mono's own IO layer (System.IO.File.Open), so reads wait for bytes.
+ * The remote is plugged in while its FIFO exists (stubs/remote/remote unplug, replug). A thread
+ * started with the first device enumeration watches it: on unplug the opened handles' reads
+ * fail, as reads of a removed device do; on replug it posts WM_DEVICECHANGE
+ * (DBT_DEVNODES_CHANGED) to the program's top-level windows, as Windows does.
  */
 #include <stdio.h>
 #include <stdlib.h>
 #include <string.h>
 #include <strings.h>
 #include <stdint.h>
+#include <dirent.h>
 #include <dlfcn.h>
+#include <fcntl.h>
+#include <pthread.h>
+#include <signal.h>
 #include <unistd.h>
 #include <sys/socket.h>
 #include <sys/un.h>
+#include <sys/stat.h>
+#include <sys/syscall.h>
 #include <X11/Xlib.h>
 #include <X11/Xatom.h>
 #include <X11/Xutil.h>
@@ -33,7 +43,9 @@
 #include <mono/metadata/appdomain.h>
 #include <mono/metadata/assembly.h>
 #include <mono/metadata/class.h>
+#include <mono/metadata/image.h>
 #include <mono/metadata/object.h>
+#include <mono/metadata/threads.h>
 #include "standin_protocol.h"
 
 typedef int BOOL;
@@ -59,10 +71,15 @@ static int env_number(const char *name, int base)
     return v && *v ? (int)strtol(v, NULL, base) : -1;
 }
 
+static int fifo_exists(const char *fifo)
+{
+    struct stat st;
+    return fifo && *fifo && stat(fifo, &st) == 0 && S_ISFIFO(st.st_mode);
+}
+
 static int remote_present(void)
 {
-    const char *fifo = getenv("AIRCLICK_REMOTE_FIFO");
-    return fifo && *fifo && env_number("AIRCLICK_REMOTE_VID", 16) >= 0
+    return fifo_exists(getenv("AIRCLICK_REMOTE_FIFO")) && env_number("AIRCLICK_REMOTE_VID", 16) >= 0
         && env_number("AIRCLICK_REMOTE_PID", 16) >= 0
         && env_number("AIRCLICK_REMOTE_VERSION", 16) >= 0
         && env_number("AIRCLICK_REMOTE_REPORT_LENGTH", 10) > 0;
@@ -78,9 +95,10 @@ static void remote_path(char *buf, size_t size)
 
 void HidD_GetHidGuid(GUID *guid) { *guid = HidGuid; }
 
-/* The device's handles, opened by CreateFileA: the Mono handle and the FileStream holding it. */
+/* The device's handles, opened by CreateFileA: the Mono handle (its file descriptor) and the FileStream holding it. */
 #define MAX_OPEN 8
 static struct { intptr_t handle; uint32_t gchandle; } opened[MAX_OPEN];
+static pthread_mutex_t opened_lock = PTHREAD_MUTEX_INITIALIZER;
 
 static int is_remote_handle(intptr_t h)
 {
@@ -121,9 +139,12 @@ int HidP_GetCaps(int *preparsed, HIDP_CAPS *caps)
 /* ---- setupapi.dll ---- */
 
 static int device_info_set;
+static void start_watching_remote(void);
 
 void *SetupDiGetClassDevsA(GUID *guid, const char *enumerator, void *parent, int flags)
 {
+    static pthread_once_t once = PTHREAD_ONCE_INIT;
+    pthread_once(&once, start_watching_remote);
     return &device_info_set;
 }
 
@@ -178,26 +199,121 @@ intptr_t CreateFileA(const char *name, unsigned access, int share, void *securit
     MonoObject *boxed = invoke(stream, "get_Handle", 0, fs, NULL);
     if (!boxed) return INVALID_HANDLE_VALUE;
     intptr_t handle = *(intptr_t *)mono_object_unbox(boxed);
+    pthread_mutex_lock(&opened_lock);
     for (int i = 0; i < MAX_OPEN; i++)
         if (!opened[i].gchandle) {
             opened[i].handle = handle;
             opened[i].gchandle = mono_gchandle_new(fs, 0);
+            pthread_mutex_unlock(&opened_lock);
             return handle;
         }
+    pthread_mutex_unlock(&opened_lock);
     return INVALID_HANDLE_VALUE;
 }
 
 BOOL CloseHandle(intptr_t h)
 {
+    pthread_mutex_lock(&opened_lock);
     for (int i = 0; i < MAX_OPEN; i++)
         if (opened[i].gchandle && opened[i].handle == h) {
             MonoObject *fs = mono_gchandle_get_target(opened[i].gchandle);
             invoke(mono_class_from_name(mono_get_corlib(), "System.IO", "Stream"), "Dispose", 0, fs, NULL);
             mono_gchandle_free(opened[i].gchandle);
             opened[i].gchandle = 0;
+            pthread_mutex_unlock(&opened_lock);
             return 1;
         }
+    pthread_mutex_unlock(&opened_lock);
     return 0;
+}
+
+static void interrupted(int signal) { }
+
+/* Interrupts the threads waiting in read() on fd: Mono then tries the read again. */
+static void interrupt_readers(int fd)
+{
+    DIR *tasks = opendir("/proc/self/task");
+    struct dirent *task;
+    while (tasks && (task = readdir(tasks))) {
+        char path[300];
+        long call, argument;
+        snprintf(path, sizeof path, "/proc/self/task/%s/syscall", task->d_name);
+        FILE *f = fopen(path, "r");
+        if (f && fscanf(f, "%ld %lx", &call, &argument) == 2 && call == SYS_read && argument == fd)
+            syscall(SYS_tgkill, getpid(), atoi(task->d_name), SIGURG);
+        if (f) fclose(f);
+    }
+    if (tasks) closedir(tasks);
+}
+
+/*
+ * Unplugged: each opened handle's descriptor now refers to a directory, so its reads fail
+ * (EISDIR, an IOException in Mono); a read already waiting on the FIFO is interrupted to fail too.
+ */
+static void unplug_remote(void)
+{
+    int directory = open("/", O_RDONLY | O_DIRECTORY);
+    pthread_mutex_lock(&opened_lock);
+    for (int i = 0; i < MAX_OPEN; i++)
+        if (opened[i].gchandle) dup2(directory, (int)opened[i].handle);
+    for (int round = 0; round < 10; round++, usleep(20000))
+        for (int i = 0; i < MAX_OPEN; i++)
+            if (opened[i].gchandle) interrupt_readers((int)opened[i].handle);
+    pthread_mutex_unlock(&opened_lock);
+    close(directory);
+}
+
+#define WM_DEVICECHANGE 0x0219
+#define DBT_DEVNODES_CHANGED 7
+
+/* Replugged: posts WM_DEVICECHANGE to each open form (Application.OpenForms) through Mono's XplatUI. */
+static void replug_remote(void)
+{
+    MonoThread *thread = mono_thread_attach(mono_get_root_domain());
+    MonoImage *forms = mono_image_loaded("System.Windows.Forms");
+    MonoClass *application = forms ? mono_class_from_name(forms, "System.Windows.Forms", "Application") : NULL;
+    MonoClass *control = forms ? mono_class_from_name(forms, "System.Windows.Forms", "Control") : NULL;
+    MonoClass *xplatui = forms ? mono_class_from_name(forms, "System.Windows.Forms", "XplatUI") : NULL;
+    MonoClass *collection = mono_class_from_name(mono_get_corlib(), "System.Collections", "ReadOnlyCollectionBase");
+    MonoClass *list = mono_class_from_name(mono_get_corlib(), "System.Collections", "ArrayList");
+    MonoObject *open = application ? invoke(application, "get_OpenForms", 0, NULL, NULL) : NULL;
+    MonoObject *all = open ? invoke(collection, "get_InnerList", 0, open, NULL) : NULL;
+    MonoObject *count = all ? invoke(list, "get_Count", 0, all, NULL) : NULL;
+    for (int i = 0; count && i < *(int *)mono_object_unbox(count); i++) {
+        void *index[] = { &i };
+        MonoObject *form = invoke(list, "get_Item", 1, all, index);
+        MonoObject *created = form ? invoke(control, "get_IsHandleCreated", 0, form, NULL) : NULL;
+        MonoObject *handle = created && *(MonoBoolean *)mono_object_unbox(created)
+            ? invoke(control, "get_Handle", 0, form, NULL) : NULL;
+        int msg = WM_DEVICECHANGE;
+        intptr_t wparam = DBT_DEVNODES_CHANGED, lparam = 0;
+        void *args[] = { handle ? mono_object_unbox(handle) : NULL, &msg, &wparam, &lparam };
+        if (handle) invoke(xplatui, "PostMessage", 4, NULL, args);
+    }
+    mono_thread_detach(thread);
+}
+
+static void *watch_remote(void *fifo)
+{
+    int was = fifo_exists(fifo);
+    for (;;) {
+        usleep(50000);
+        int is = fifo_exists(fifo);
+        if (was && !is) unplug_remote();
+        if (!was && is) replug_remote();
+        was = is;
+    }
+    return NULL;
+}
+
+static void start_watching_remote(void)
+{
+    pthread_t thread;
+    struct sigaction action = { .sa_handler = interrupted };   /* no SA_RESTART: reads are interrupted */
+    sigaction(SIGURG, &action, NULL);
+    const char *fifo = getenv("AIRCLICK_REMOTE_FIFO");
+    if (fifo && *fifo && pthread_create(&thread, NULL, watch_remote, strdup(fifo)) == 0)
+        pthread_detach(thread);
 }
 
 /* ---- user32.dll ---- */

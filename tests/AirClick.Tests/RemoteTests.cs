@@ -106,6 +106,24 @@ namespace AirClick.Tests
         }
 
         [Fact]
+        public void AnUnpluggedRemoteDisconnectsAndAReplugConnectsItAgain()
+        {
+            using (var run = new AirClickRun(remote: true, settings: ProgramMenu.Selected("iTunes")))
+            {
+                Assert.True(run.Ready());
+                for (int replugs = 1; replugs <= 2; replugs++)
+                {
+                    run.Remote("unplug");
+                    Assert.True(AirClickRun.WaitFor(() => Tray.IconColour() == Tray.Disconnected, 5000), "still connected");
+                    run.Remote("replug");
+                    Assert.True(AirClickRun.WaitFor(() => Tray.IconColour() == Tray.Connected, 5000), "not connected again");
+                    run.Remote("play:100");
+                    Assert.True(AirClickRun.WaitFor(() => run.Lines().Count(l => l.StartsWith("iTunes: ITPlayerState")) == replugs, 5000));
+                }
+            }
+        }
+
+        [Fact]
         public void TheKeySequenceShows30Lives()
         {
             using (var run = new AirClickRun(remote: true, settings: ProgramMenu.Selected("SendKeys")))
