@@ -285,10 +285,11 @@ static void replug_remote(void)
         MonoObject *created = form ? invoke(control, "get_IsHandleCreated", 0, form, NULL) : NULL;
         MonoObject *handle = created && *(MonoBoolean *)mono_object_unbox(created)
             ? invoke(control, "get_Handle", 0, form, NULL) : NULL;
+        if (!handle) continue;
         int msg = WM_DEVICECHANGE;
         intptr_t wparam = DBT_DEVNODES_CHANGED, lparam = 0;
-        void *args[] = { handle ? mono_object_unbox(handle) : NULL, &msg, &wparam, &lparam };
-        if (handle) invoke(xplatui, "PostMessage", 4, NULL, args);
+        void *args[] = { mono_object_unbox(handle), &msg, &wparam, &lparam };
+        invoke(xplatui, "PostMessage", 4, NULL, args);
     }
     mono_thread_detach(thread);
 }
