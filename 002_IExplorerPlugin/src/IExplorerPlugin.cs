@@ -229,10 +229,12 @@ namespace IExplorerPlugin
             {
                 // Try to start IExplorer without a path name, where it should exist in the
                 // environment path string
-                Process p = System.Diagnostics.Process.Start("iexplore");
-                // Waiting for input idle gives the new window time to appear before WindowOpen is
-                // checked.
-                p.WaitForInputIdle();
+                using (Process p = System.Diagnostics.Process.Start("iexplore"))
+                {
+                    // Waiting for input idle gives the new window time to appear before WindowOpen is
+                    // checked.
+                    p.WaitForInputIdle();
+                }
             }
             catch
             {
@@ -241,8 +243,8 @@ namespace IExplorerPlugin
                 if (path != null)
                 {
                     // Path name exists, so start the application with full name
-                    Process p = System.Diagnostics.Process.Start(path);
-                    p.WaitForInputIdle();
+                    using (Process p = System.Diagnostics.Process.Start(path))
+                        p.WaitForInputIdle();
                 }
             }
             // Success is judged by whether the window is now open, not by whether a process

@@ -294,10 +294,11 @@ namespace PowerDVDPlugin
 			string path = FindExec(Environment.GetEnvironmentVariable("ProgramFiles") + "\\CyberLink\\PowerDVD\\PowerDVD.exe");
 			if (path != null)
 			{
-				Process p = Process.Start(path);
-
-				// wait for the Windows to open
-				p.WaitForInputIdle();
+				using (Process p = Process.Start(path))
+				{
+					// wait for the Windows to open
+					p.WaitForInputIdle();
+				}
 			}
 
 			return PowerDVD.WindowOpen;

@@ -323,7 +323,7 @@ namespace WinampPlugin
 
             // Only need to wait for new window openings
             if (exe != null)
-                Process.Start(exe).WaitForInputIdle();
+                using (Process p = Process.Start(exe)) p.WaitForInputIdle();
 
             return Winamp.WindowOpen;
         }

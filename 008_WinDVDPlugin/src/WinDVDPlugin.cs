@@ -233,10 +233,12 @@ namespace WinDVDPlugin
             string wd_path = FindExec(Environment.GetEnvironmentVariable("ProgramFiles") + @"\InterVideo\WinDVD\WinDVD.exe");
             if (wd_path != null)
             {
-                Process p = Process.Start(wd_path);
-                // Waiting for input idle lets the main window appear before WindowOpen is checked,
-                // so the name is shown only when the window actually opened.
-                p.WaitForInputIdle();
+                using (Process p = Process.Start(wd_path))
+                {
+                    // Waiting for input idle lets the main window appear before WindowOpen is checked,
+                    // so the name is shown only when the window actually opened.
+                    p.WaitForInputIdle();
+                }
             }
             return WinDVD.WindowOpen;
         }

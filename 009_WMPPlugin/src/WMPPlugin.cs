@@ -290,13 +290,13 @@ namespace WMPPlugin
             {
                 // WaitForInputIdle blocks until the new process is ready for input, so the
                 // WindowOpen check below sees its window.
-                Process.Start("wmplayer").WaitForInputIdle();
+                using (Process p = Process.Start("wmplayer")) p.WaitForInputIdle();
             }
             catch
             {
                 string exec = FindExec();
                 if (exec != null)
-                    Process.Start(exec).WaitForInputIdle();
+                    using (Process p = Process.Start(exec)) p.WaitForInputIdle();
             }
             // Success is judged by whether the player window now exists, not by whether a process
             // started.

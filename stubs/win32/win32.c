@@ -541,6 +541,8 @@ BOOL UpdateLayeredWindow(intptr_t hwnd, intptr_t hdcDst, POINT *pptDst, SIZE *ps
 /* ---- winmm.dll ---- */
 
 #define MMSYSERR_NOERROR 0
+#define MMSYSERR_INVALHANDLE 5
+#define MMSYSERR_INVALPARAM 11
 #define MIXERR_INVALLINE 1024
 #define MIXERR_INVALCONTROL 1025
 #define MIXERLINE_COMPONENTTYPE_DST_SPEAKERS 4
@@ -548,8 +550,11 @@ BOOL UpdateLayeredWindow(intptr_t hwnd, intptr_t hdcDst, POINT *pptDst, SIZE *ps
 #define SPEAKERS_LINE 0xFFFF0000
 #define VOLUME_CONTROL 1
 
+/* Pointer-sized members (DWORD_PTR, the HWND union, handles) as on 64-bit Windows. */
 typedef struct {
-    int cbStruct, dwDestination, dwSource, dwLineID, fdwLine, dwUser, dwComponentType, cChannels, cConnections, cControls;
+    int cbStruct, dwDestination, dwSource, dwLineID, fdwLine;
+    intptr_t dwUser;
+    int dwComponentType, cChannels, cConnections, cControls;
     char szShortName[16], szName[64];
     int dwType, dwDeviceID, wMid, wPid, vDriverVersion;
     char szPname[32];
@@ -560,18 +565,21 @@ typedef struct {
     char szShortName[16], szName[64];
     int lMinimum, lMaximum, reserved[10];
 } MIXERCONTROL;
-typedef struct { int cbStruct, dwControlID, cChannels, item, cbDetails; int *paDetails; } MIXERCONTROLDETAILS;
+typedef struct { int cbStruct, dwControlID, cChannels; intptr_t item; int cbDetails; int *paDetails; } MIXERCONTROLDETAILS;
 
-int mixerOpen(int *mixer, int id, int callback, int instance, int flags)
+static char mixer_device;   /* a mixer handle points at it */
+
+int mixerOpen(void **mixer, int id, intptr_t callback, intptr_t instance, int flags)
 {
-    *mixer = 1;
+    *mixer = &mixer_device;
     return id == 0 ? MMSYSERR_NOERROR : 2 /* MMSYSERR_BADDEVICEID */;
 }
 
-int mixerClose(int mixer) { return MMSYSERR_NOERROR; }
+int mixerClose(void *mixer) { return mixer == &mixer_device ? MMSYSERR_NOERROR : MMSYSERR_INVALHANDLE; }
 
-int mixerGetLineInfoA(int mixer, MIXERLINE *line, int flags)
+int mixerGetLineInfoA(void *mixer, MIXERLINE *line, int flags)
 {
+    if (mixer != &mixer_device) return MMSYSERR_INVALHANDLE;
     if (line->dwComponentType != MIXERLINE_COMPONENTTYPE_DST_SPEAKERS) return MIXERR_INVALLINE;
     line->dwLineID = (int)SPEAKERS_LINE;
     line->cChannels = 1;
@@ -582,8 +590,9 @@ int mixerGetLineInfoA(int mixer, MIXERLINE *line, int flags)
     return MMSYSERR_NOERROR;
 }
 
-int mixerGetLineControlsA(int mixer, MIXERLINECONTROLS *controls, int flags)
+int mixerGetLineControlsA(void *mixer, MIXERLINECONTROLS *controls, int flags)
 {
+    if (mixer != &mixer_device) return MMSYSERR_INVALHANDLE;
     if (controls->dwLineID != (int)SPEAKERS_LINE || controls->dwControl != MIXERCONTROL_CONTROLTYPE_VOLUME
         || controls->cbmxctrl < (int)sizeof(MIXERCONTROL))
         return MIXERR_INVALCONTROL;
@@ -598,15 +607,19 @@ int mixerGetLineControlsA(int mixer, MIXERLINECONTROLS *controls, int flags)
     return MMSYSERR_NOERROR;
 }
 
-int mixerGetControlDetailsA(int mixer, MIXERCONTROLDETAILS *details, int flags)
+int mixerGetControlDetailsA(void *mixer, MIXERCONTROLDETAILS *details, int flags)
 {
+    if (mixer != &mixer_device) return MMSYSERR_INVALHANDLE;
+    if (details->cbStruct != sizeof *details) return MMSYSERR_INVALPARAM;
     if (details->dwControlID != VOLUME_CONTROL) return MIXERR_INVALCONTROL;
     *details->paDetails = *volume_level();
     return MMSYSERR_NOERROR;
 }
 
-int mixerSetControlDetails(int mixer, MIXERCONTROLDETAILS *details, int flags)
+int mixerSetControlDetails(void *mixer, MIXERCONTROLDETAILS *details, int flags)
 {
+    if (mixer != &mixer_device) return MMSYSERR_INVALHANDLE;
+    if (details->cbStruct != sizeof *details) return MMSYSERR_INVALPARAM;
     if (details->dwControlID != VOLUME_CONTROL) return MIXERR_INVALCONTROL;
     int value = *details->paDetails;
     *volume_level() = value < 0 ? 0 : value > MIXER_MAX ? MIXER_MAX : value;

@@ -95,6 +95,25 @@ namespace AirClick.Tests
         }
 
         [Fact]
+        public void WithoutPluginsPlayAndVolumeSwitchNothing()
+        {
+            string home = Path.Combine(Path.GetTempPath(), "airclick-noplugins-" + Guid.NewGuid().ToString("N"));
+            Directory.CreateDirectory(home);
+            Environment.SetEnvironmentVariable("XDG_CONFIG_HOME", home);
+            // The main form made in this process, whose folder holds no Plugins: Play held, then Volume Up and Volume Down.
+            string handled = null;
+            UiThread.Invoke(() =>
+            {
+                var form = new ACMainForm("2.0.0");
+                var reserved = typeof(ACMainForm).GetMethod("CheckReserveKeys", System.Reflection.BindingFlags.NonPublic
+                    | System.Reflection.BindingFlags.Instance);
+                handled = reserved.Invoke(form, new object[] { (byte)0x3, (byte)0x1 }) + " " + reserved.Invoke(form, new object[] { (byte)0x5, (byte)0x1 });
+                form.Dispose();
+            });
+            Assert.Equal("False False", handled);
+        }
+
+        [Fact]
         public void ALeftClickOnTheTrayIconOpensItsMenu()
         {
             using (var run = new AirClickRun(remote: false, settings: "<CheckForUpdates>False</CheckForUpdates>"))

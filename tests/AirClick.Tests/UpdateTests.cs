@@ -85,6 +85,25 @@ namespace AirClick.Tests
         }
 
         [Fact]
+        public void AFailedDownloadEndsAndTheUpdateIsOfferedAgain()
+        {
+            using (var server = new FeedServer(FeedServer.ProgramPort))
+            using (var run = new AirClickRun(remote: false, settings: "<CheckForUpdates>False</CheckForUpdates>"))
+            {
+                server.Feed(FeedServer.Rss(FeedServer.Channel("AirClick", FeedServer.Item("2.0.1", server.Url + "missing.zip", 10))));
+                Assert.True(run.Ready());
+                Tray.ChooseFromMenu("Down Down Down Return");   // Check for Updates
+                Assert.True(AirClickRun.WaitFor(() => !UiThread.WindowOnScreen("Software Update").IsEmpty, 10000), "no update dialog");
+                AirClickRun.Run("xdotool", "key Return");
+                SaveAs(Path.Combine(run.Home, "missing.zip"));
+                Assert.True(AirClickRun.WaitFor(() => server.Requests.Contains("missing.zip")
+                    && UiThread.WindowOnScreen("Downloading Update").IsEmpty, 10000), "the download window stays");
+                Tray.ChooseFromMenu("Down Down Down Return");
+                Assert.True(AirClickRun.WaitFor(() => !UiThread.WindowOnScreen("Software Update").IsEmpty, 10000), "not offered again");
+            }
+        }
+
+        [Fact]
         public void WithoutANewerVersionTheMenuShowsNoUpdates()
         {
             using (var server = new FeedServer(FeedServer.ProgramPort))
@@ -126,6 +145,8 @@ namespace AirClick.Tests
                 Assert.False(new Appcasting.Appcast(feed, "AirClick", "2.0.0").MoreRecent);
                 Assert.True(new Appcasting.Appcast(feed, "Beta", "2.0.0").MoreRecent);
                 Assert.False(new Appcasting.Appcast("http://127.0.0.1:1/appcast.xml", "AirClick", "2.0.0").MoreRecent);
+                Assert.True(new Appcasting.Appcast("http://127.0.0.1:1/appcast.xml", "AirClick", "2.0.0").MostRecent == null);
+                Assert.Equal("9.0.0", new Appcasting.Appcast(feed, null, "2.0.0").MostRecent.ToString());   // no channel: all of them
 
                 server.Feed(FeedServer.Rss(FeedServer.Channel("AirClick", FeedServer.Item("2.0.1", server.Url + "a.zip", 10),
                     FeedServer.Item("2.1.0", server.Url + "b.zip", 20), FeedServer.Item("2.0.5", server.Url + "c.zip", 30))));
@@ -153,6 +174,7 @@ namespace AirClick.Tests
                 Assert.True(newer("2.0", "2.0.0.1"));
                 Assert.True(newer("9.0", "10.0"));
                 Assert.False(newer("2.1", "2.0.9"));
+                Assert.True(newer("2.0", "2.1b1"));
                 Assert.False(newer("2.0", "2.0b3"));
                 Assert.True(newer("2.0b3", "2.0"));
                 Assert.True(newer("2.0b1", "2.0b2"));

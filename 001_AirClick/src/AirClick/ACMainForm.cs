@@ -436,7 +436,7 @@ namespace AirClick
 
         private bool CheckReserveKeys(byte presentKeyState, byte prevKeyState)
         {
-            if (prevKeyState == 0x1) //apple key only
+            if (prevKeyState == 0x1 && selectedPlugin != null) //apple key only, with plugins to switch
             {
                 //switch our frontmost menu item up one.
                 if (presentKeyState == 0x3) //2&1

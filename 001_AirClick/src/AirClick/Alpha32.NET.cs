@@ -96,10 +96,12 @@ namespace AirClick
         /// The Image Property for the AlphaWindow
         /// </summary>
         public Bitmap Image
-      {//Image has to be 32bpp with Alpha in it.
+      {//Image has to be 32bpp with Alpha in it; any other bitmap is converted to that.
          get { return myImage;}
          set 
          {
+            if (value.PixelFormat != PixelFormat.Format32bppArgb)
+               value = new Bitmap(value); // a 32bpp ARGB copy
             if (value.PixelFormat == PixelFormat.Format32bppArgb)
             {
                if (myImage != null)

@@ -231,10 +231,12 @@ namespace AirClick
         private static Size CalculateTextSize(string theText, Font theFont)
         {
             // A throwaway 1x1 bitmap is only needed to get a Graphics object for measuring.
-            Graphics test = Graphics.FromImage(new Bitmap(1, 1));
+            Bitmap measure = new Bitmap(1, 1);
+            Graphics test = Graphics.FromImage(measure);
             Size TextSize = Size.Round(test.MeasureString(theText, theFont));
             test.Dispose();
             test = null;
+            measure.Dispose();
 
             // The shadow is drawn offset by this amount, so it is included in the measured size to
             // keep it inside the layout.

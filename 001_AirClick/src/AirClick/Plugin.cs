@@ -93,20 +93,22 @@ namespace AirClick
             DialogResult result = MessageBox.Show("Could not start " + Name + ". Would you like to search for it?", "Could Not Find Application", MessageBoxButtons.YesNo, MessageBoxIcon.Question, MessageBoxDefaultButton.Button1);
             if (result == DialogResult.No) return null;
             //User wants to fix it!
-            OpenFileDialog dlgOpenFile = new OpenFileDialog();
-            // Set the initial dir to ProgramFiles
-            dlgOpenFile.InitialDirectory = System.Environment.GetEnvironmentVariable("ProgramFiles");
-
-            // Set filter options and filter index.
-            dlgOpenFile.Filter = "Executable files (*.exe)|*.exe";
-            dlgOpenFile.FilterIndex = 2;
-
-            dlgOpenFile.RestoreDirectory = true;
-
-            if (dlgOpenFile.ShowDialog() == System.Windows.Forms.DialogResult.OK)
+            using (OpenFileDialog dlgOpenFile = new OpenFileDialog())
             {
-                ACMainForm.ACSettings.SetSetting(Name + "Exec", dlgOpenFile.FileName, category);
-                return dlgOpenFile.FileName;
+                // Set the initial dir to ProgramFiles
+                dlgOpenFile.InitialDirectory = System.Environment.GetEnvironmentVariable("ProgramFiles");
+
+                // Set filter options and filter index.
+                dlgOpenFile.Filter = "Executable files (*.exe)|*.exe";
+                dlgOpenFile.FilterIndex = 2;
+
+                dlgOpenFile.RestoreDirectory = true;
+
+                if (dlgOpenFile.ShowDialog() == System.Windows.Forms.DialogResult.OK)
+                {
+                    ACMainForm.ACSettings.SetSetting(Name + "Exec", dlgOpenFile.FileName, category);
+                    return dlgOpenFile.FileName;
+                }
             }
             return null; //couldn't find Exec
         }

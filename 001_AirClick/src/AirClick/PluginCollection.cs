@@ -49,7 +49,8 @@ namespace AirClick
         {
             set
             {
-                if (value.StartsWith("."))
+                // An empty extension stays empty, so that every file in the path is tried.
+                if (value == "" || value.StartsWith("."))
                 {
                     PluginsExt = value;
                 }

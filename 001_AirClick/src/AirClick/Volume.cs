@@ -40,7 +40,7 @@ namespace AirClick
             public int dwSource;
             public int dwLineID;
             public int fdwLine;
-            public int dwUser;
+            public IntPtr dwUser;
             public int dwComponentType;
             public int cChannels;
             public int cConnections;
@@ -61,22 +61,22 @@ namespace AirClick
         }
 
         [DllImport("winmm.dll", CharSet = CharSet.Ansi)]
-        private static extern int mixerClose(int hmx);
+        private static extern int mixerClose(IntPtr hmx);
 
         [DllImport("winmm.dll", CharSet = CharSet.Ansi)]
-        private static extern int mixerGetControlDetailsA(int hmxobj, ref MIXERCONTROLDETAILS pmxcd, int fdwDetails);
+        private static extern int mixerGetControlDetailsA(IntPtr hmxobj, ref MIXERCONTROLDETAILS pmxcd, int fdwDetails);
 
         [DllImport("winmm.dll", CharSet = CharSet.Ansi)]
-        private static extern int mixerGetLineControlsA(int hmxobj, ref MIXERLINECONTROLS pmxlc, int fdwControls);
+        private static extern int mixerGetLineControlsA(IntPtr hmxobj, ref MIXERLINECONTROLS pmxlc, int fdwControls);
 
         [DllImport("winmm.dll", CharSet = CharSet.Ansi)]
-        private static extern int mixerGetLineInfoA(int hmxobj, ref MIXERLINE pmxl, int fdwInfo);
+        private static extern int mixerGetLineInfoA(IntPtr hmxobj, ref MIXERLINE pmxl, int fdwInfo);
 
         [DllImport("winmm.dll", CharSet = CharSet.Ansi)]
-        private static extern int mixerOpen(out int phmx, int uMxId, int dwCallback, int dwInstance, int fdwOpen);
+        private static extern int mixerOpen(out IntPtr phmx, int uMxId, IntPtr dwCallback, IntPtr dwInstance, int fdwOpen);
 
         [DllImport("winmm.dll", CharSet = CharSet.Ansi)]
-        private static extern int mixerSetControlDetails(int hmxobj, ref MIXERCONTROLDETAILS pmxcd, int fdwDetails);
+        private static extern int mixerSetControlDetails(IntPtr hmxobj, ref MIXERCONTROLDETAILS pmxcd, int fdwDetails);
 
         [StructLayout(LayoutKind.Sequential, CharSet = CharSet.Ansi)]
         private struct MIXERCONTROL
@@ -120,7 +120,7 @@ namespace AirClick
             public int cbStruct;       /* size in bytes of MIXERCONTROLDETAILS */
             public int dwControlID;    /* control id to get/set details on */
             public int cChannels;      /* number of channels in paDetails array */
-            public int item;           /* hwndOwner or cMultipleItems */
+            public IntPtr item;        /* hwndOwner or cMultipleItems */
             public int cbDetails;      /* size of _one_ details_XX struct */
             public IntPtr paDetails;   /* pointer to array of details_XX structs */
         }
@@ -134,9 +134,9 @@ namespace AirClick
         /// <summary>
         /// Looks up the control of ctrlType on the line with componentType and reads its current
         /// value. Returns true only if the line and the control were both found; vCurrentVol stays
-        /// -1 if the line lookup fails.
+        /// -1 if the line lookup or the read fails.
         /// </summary>
-        private static bool GetVolumeControl(int hmixer, int componentType, int ctrlType, out MIXERCONTROL mxc, out int vCurrentVol)
+        private static bool GetVolumeControl(IntPtr hmixer, int componentType, int ctrlType, out MIXERCONTROL mxc, out int vCurrentVol)
         {
             MIXERLINECONTROLS mlc = new MIXERLINECONTROLS();
             MIXERLINE ml = new MIXERLINE();
@@ -175,6 +175,7 @@ namespace AirClick
                 {
                     bRc = false;
                 }
+                Marshal.FreeCoTaskMem(mlc.pamxctrl);
 
                 // Get Control Value
                 int sizeOfMixerControlDetails = Marshal.SizeOf(typeof(MIXERCONTROLDETAILS));
@@ -183,15 +184,16 @@ namespace AirClick
                 mcd.dwControlID = mxc.dwControlID;
                 mcd.paDetails = Marshal.AllocCoTaskMem(sizeOfMixerControlDetailsUnsigned);
                 mcd.cChannels = 1;
-                mcd.item = 0;
+                mcd.item = IntPtr.Zero;
                 mcd.cbDetails = sizeOfMixerControlDetailsUnsigned;
 
                 rc = mixerGetControlDetailsA(hmixer, ref mcd, MIXER_GETCONTROLDETAILSF_VALUE);
-                // This buffer is read even when the query failed, so the value returned can be
-                // whatever the fresh allocation held.
+                // The buffer holds a value only when the query succeeded.
                 mcdu = (MIXERCONTROLDETAILS_UNSIGNED)Marshal.PtrToStructure(
                     mcd.paDetails, typeof(MIXERCONTROLDETAILS_UNSIGNED));
-                vCurrentVol = mcdu.dwValue;
+                Marshal.FreeCoTaskMem(mcd.paDetails);
+                if (MMSYSERR_NOERROR == rc)
+                    vCurrentVol = mcdu.dwValue;
                 return bRc;
             }
             else
@@ -204,12 +206,12 @@ namespace AirClick
         /// Writes one value to all channels of the control, because cChannels is 1. Returns true
         /// only when the mixer reports no error.
         /// </summary>
-        private static bool SetVolumeControl(int hmixer, MIXERCONTROL mxc, int volume)
+        private static bool SetVolumeControl(IntPtr hmixer, MIXERCONTROL mxc, int volume)
         {
             bool bRc;
             MIXERCONTROLDETAILS mcd = new MIXERCONTROLDETAILS();
             MIXERCONTROLDETAILS_UNSIGNED mcdu = new MIXERCONTROLDETAILS_UNSIGNED();
-            mcd.item = 0;
+            mcd.item = IntPtr.Zero;
             mcd.dwControlID = mxc.dwControlID;
             mcd.cbStruct = Marshal.SizeOf(mcd);
             mcd.cbDetails = Marshal.SizeOf(mcdu);
@@ -221,6 +223,7 @@ namespace AirClick
             Marshal.StructureToPtr(mcdu, mcd.paDetails, false);
 
             int rc = mixerSetControlDetails(hmixer, ref mcd, MIXER_SETCONTROLDETAILSF_VALUE);
+            Marshal.FreeCoTaskMem(mcd.paDetails);
             if (MMSYSERR_NOERROR == rc)
             {
                 bRc = true;
@@ -238,11 +241,12 @@ namespace AirClick
         /// </summary>
         private static int GetVolume()
         {
-            int hMixer, vCurrentVol;
+            IntPtr hMixer;
+            int vCurrentVol;
             MIXERCONTROL mxc = new MIXERCONTROL();
             // Actually, getting and setting master volume need not the line id.
             // Play with dwComponentType parameter if you are interested in it.
-            mixerOpen(out hMixer, 0, 0, 0, 0);
+            mixerOpen(out hMixer, 0, IntPtr.Zero, IntPtr.Zero, 0);
             GetVolumeControl(hMixer, MIXERLINE_COMPONENTTYPE_DST_SPEAKERS, MIXERCONTROL_CONTROLTYPE_VOLUME, out mxc, out vCurrentVol);
             mixerClose(hMixer);
             return vCurrentVol;
@@ -261,13 +265,18 @@ namespace AirClick
 
         private static void SetVolume(int volume)
         {
-            int hMixer;
+            IntPtr hMixer;
             MIXERCONTROL mxc = new MIXERCONTROL();
             // Actually, getting and setting master volume need not the line id.
             // Play with dwComponentType parameter if you are interested in it.
-            mixerOpen(out hMixer, 0, 0, 0, 0);
+            mixerOpen(out hMixer, 0, IntPtr.Zero, IntPtr.Zero, 0);
             int vCurrentVol;
-            GetVolumeControl(hMixer, MIXERLINE_COMPONENTTYPE_DST_SPEAKERS, MIXERCONTROL_CONTROLTYPE_VOLUME, out mxc, out vCurrentVol);
+            // Without the control there is nothing to set, and its zeroed range would clamp to 0.
+            if (!GetVolumeControl(hMixer, MIXERLINE_COMPONENTTYPE_DST_SPEAKERS, MIXERCONTROL_CONTROLTYPE_VOLUME, out mxc, out vCurrentVol))
+            {
+                mixerClose(hMixer);
+                throw (new Exception("Cannot Set Volume"));
+            }
             // Clamping here keeps the later read-back comparison meaningful. An out-of-range
             // request would otherwise never match the stored value.
             if (volume > mxc.lMaximum)
@@ -275,12 +284,11 @@ namespace AirClick
             if (volume < mxc.lMinimum)
                 volume = mxc.lMinimum;
             SetVolumeControl(hMixer, mxc, volume);
-            // Reads the control back to confirm the write. A mismatch throws before mixerClose,
-            // which leaves the handle open in that case.
+            // Reads the control back to confirm the write; a mismatch throws once the mixer is closed.
             GetVolumeControl(hMixer, MIXERLINE_COMPONENTTYPE_DST_SPEAKERS, MIXERCONTROL_CONTROLTYPE_VOLUME, out mxc, out vCurrentVol);
+            mixerClose(hMixer);
             if (volume != vCurrentVol)
                 throw (new Exception("Cannot Set Volume"));
-            mixerClose(hMixer);
         }
     }
 }

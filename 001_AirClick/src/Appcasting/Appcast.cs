@@ -136,6 +136,8 @@ namespace Appcasting
                 try
                 {
                     RSSFeed.Load(URL);
+                    // Without a channel, the items of every channel count.
+                    if (this.Channel == null) return RSSFeed.DocumentElement;
 
                     foreach (XmlElement channel in RSSFeed.GetElementsByTagName("channel"))
                     {

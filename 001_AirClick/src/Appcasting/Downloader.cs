@@ -72,7 +72,7 @@ namespace Appcasting
             {
                 var save = new SaveFileDialog();
                 save.DefaultExt = "exe";
-                save.InitialDirectory = Environment.GetEnvironmentVariable("Desktop");
+                save.InitialDirectory = Environment.GetFolderPath(Environment.SpecialFolder.Desktop);
                 save.OverwritePrompt = true;
                 save.RestoreDirectory = true;
                 //get a default file name
@@ -103,12 +103,14 @@ namespace Appcasting
             }
             
             myDestination = destination;
+            DownloadTime = 0;
+            BytesRead = 0;
             if (Title == null)
-                Downloading_lbl.Text += URL.Substring(URL.LastIndexOf('/') + 1);
+                Downloading_lbl.Text = "Downloading " + URL.Substring(URL.LastIndexOf('/') + 1);
             else
-                Downloading_lbl.Text += Title;
-            URL_lbl.Text += URL.Substring(7);//strip off the http://
-            Destination_lbl.Text += myDestination;
+                Downloading_lbl.Text = "Downloading " + Title;
+            URL_lbl.Text = "From " + URL.Substring(7);//strip off the http://
+            Destination_lbl.Text = "To " + myDestination;
             Time_lbl.Text = "Starting Download...";
 
             DownloadThread = new Thread(new ThreadStart(BeginDownload));
@@ -151,7 +153,14 @@ namespace Appcasting
                     Completed = true;
             }
             catch
-            {}
+            {
+                // A failed download ends as a canceled one (the user's Cancel has already ended it).
+                if (!Completed)
+                {
+                    this.BeginInvoke(new MethodInvoker(Cancel));
+                    return;
+                }
+            }
             finally
             {
                 CloseResources();
@@ -244,7 +253,10 @@ namespace Appcasting
                     this.Cancel();
                 }
                 else
+                {
                     e.Cancel = true;
+                    IsClosing = false;
+                }
             }
         }
 
@@ -285,10 +297,11 @@ namespace Appcasting
 
         protected override void Dispose(bool disposing)
         {
-            if (disposing && (components != null))
+            if (disposing)
             {
                 CloseResources();
-                components.Dispose();
+                if (components != null)
+                    components.Dispose();
             }
             base.Dispose(disposing);
         }

@@ -133,9 +133,9 @@ namespace Appcasting
             try
             {
                 string[] d, u;
-                //split the version numbers
-                d = version1.Split('.');
-                u = version2.Split('.');
+                //split the version numbers, without an alpha or beta part (AlphaBetaCompare compares that)
+                d = version1.ToLower().Split('a', 'b')[0].Split('.');
+                u = version2.ToLower().Split('a', 'b')[0].Split('.');
                 //test each number to see if 1 is greater than 2
                 for (int i = 0; i < Math.Min(u.Length, d.Length); i++)
                 {
@@ -229,11 +229,13 @@ namespace Appcasting
         }
         public static bool operator ==(Version v1, Version v2)
         {
+            // A null version equals only null.
+            if ((object)v1 == null || (object)v2 == null) return (object)v1 == (object)v2;
             return v1.CompareTo(v2) == 0;
         }
         public static bool operator !=(Version v1, Version v2)
         {
-            return !(v1.CompareTo(v2) == 0);
+            return !(v1 == v2);
         }
         #endregion
     }

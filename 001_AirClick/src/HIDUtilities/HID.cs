@@ -218,6 +218,11 @@ namespace HIDUtilities
                 Disconnect();
                 InputReport = null;
             }
+            catch (Exception)
+            {
+                // The stream was closed (Dispose, or a new PNPID) while this read was pending.
+                return;
+            }
             if (DataReceived != null) DataReceived(InputReport);
         }
         #endregion

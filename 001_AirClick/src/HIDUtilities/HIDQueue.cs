@@ -48,7 +48,9 @@ namespace HIDUtilities {
 
     public void DoneProcessing() {
       lock (ReportsQ) {
-        ProcessingReports = false;
+        // A report queued after the handler's last Dequeue raises the event again.
+        ProcessingReports = ReportsQ.Count > 0 && ReportsToProcess != null;
+        if (ProcessingReports) ReportsToProcess();
       }
     }
     private void Enqueue(HIDReport aReport) {

@@ -124,7 +124,8 @@ namespace Settings
         {
             try
             {
-                return XmlConvert.ToBoolean(GetSetting(name, parent));
+                // SetSetting stores bool.ToString() ("True"), which XmlConvert reads only lowercased.
+                return XmlConvert.ToBoolean(GetSetting(name, parent).ToLower());
             }
             catch (Exception ex)
             {
@@ -135,9 +136,7 @@ namespace Settings
         {
             try
             {
-                // With a missing setting, ToLower on null throws NullReferenceException; the
-                // overload taking a Category passes null to ToBoolean instead and does not
-                // lowercase.
+                // With a missing setting, ToLower on null throws NullReferenceException.
                 return XmlConvert.ToBoolean(GetSetting(name, new Category(AppNode)).ToLower());
             }
             catch (Exception ex)
@@ -148,9 +147,9 @@ namespace Settings
         public Category AddCategory(string name, Category parent)
         {
             name = name.Replace(' ', '_');
-            // "//" searches from the document root, not under parent, so the first element of that
-            // name anywhere in the file is returned, even one belonging to another category.
-            XmlNode node = parent.Node.SelectSingleNode("//" + name);
+            // Only parent's own children are searched, so another category's element of that
+            // name elsewhere in the file is not taken.
+            XmlNode node = parent.Node.SelectSingleNode(name);
             if (node == null)
                 node = parent.Node.AppendChild(SettingsDoc.CreateElement(name));
             Save();
@@ -163,7 +162,7 @@ namespace Settings
         public Category GetCategory(string name, Category parent)
         {
             name = name.Replace(' ', '_');
-            XmlNode node = parent.Node.SelectSingleNode("//" + name);
+            XmlNode node = parent.Node.SelectSingleNode(name);
             if (node != null)
                 return new Category(node);
             return null;
@@ -174,10 +173,9 @@ namespace Settings
         }
         public bool AddValueToCat(string value, Category parent, bool duplicates)
         {
-            // Contains tests the concatenated text of all children, so a value that is a substring
-            // of an existing one, or spans two of them, counts as present. The non-short-circuit |
+            // A value counts as present only if a child holds exactly it. The non-short-circuit |
             // evaluates both sides either way.
-            if (!parent.Node.InnerText.Contains(value) | duplicates)
+            if (Array.IndexOf(GetCatValues(parent), value) < 0 | duplicates)
             {
                 XmlNode temp = parent.Node.AppendChild(SettingsDoc.CreateElement("ELEMENT"));
                 temp.InnerText = value;
@@ -211,8 +209,7 @@ namespace Settings
         }
         public string[] GetCatValues(Category parent)
         {
-            // The array is sized to all children, but empty ones are skipped, so trailing slots
-            // stay null; three children with one empty give a length of 3 with the last slot null.
+            // Empty children are skipped, and the array is cut to the values found.
             string[] foo = new string[parent.Node.ChildNodes.Count];
             int fooindex = 0;
             foreach (XmlElement elem in parent.Node.ChildNodes)
@@ -223,6 +220,7 @@ namespace Settings
                     fooindex++;
                 }
             }
+            Array.Resize(ref foo, fooindex);
             return foo;
         }
     }
