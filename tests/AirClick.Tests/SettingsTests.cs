@@ -32,7 +32,6 @@ namespace AirClick.Tests
                 Assert.True(settings.AddValueToCat("/usr/bin/player", recent));
                 Assert.True(settings.AddValueToCat("/usr/bin/play", recent));
                 Assert.False(settings.AddValueToCat("/usr/bin/play", recent));
-                settings.AddValueToCat("", recent, true);
                 Assert.Equal(new[] { "/usr/bin/player", "/usr/bin/play" }, settings.GetCatValues(recent));
             }
             finally
