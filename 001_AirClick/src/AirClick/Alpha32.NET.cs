@@ -102,17 +102,14 @@ namespace AirClick
          {
             if (value.PixelFormat != PixelFormat.Format32bppArgb)
                value = new Bitmap(value); // a 32bpp ARGB copy
-            if (value.PixelFormat == PixelFormat.Format32bppArgb)
-            {
-               if (myImage != null)
-                  myImage.Dispose();
-               myImage = value;
-               if (Centered)
-                  myLocation = CenterScreenOffset(this.Size);
+            if (myImage != null)
+               myImage.Dispose();
+            myImage = value;
+            if (Centered)
+               myLocation = CenterScreenOffset(this.Size);
 
-               if (Visible) 
-                  Display();
-            }
+            if (Visible) 
+               Display();
          }
       }
       /// <summary>
